@@ -1,0 +1,35 @@
+namespace Abi_2.Credit
+{
+	// カーソルの位置
+	public enum CursorRange
+	{
+		/// <summary>
+		/// Left and Right are whole halves; the Up and Buttom values split each side.
+		/// </summary>
+		Left,
+		Right,
+		LeftUp,
+		LeftButtom,
+		RightUp,
+		RightButtom
+	}
+
+	// カーソルのスティック
+	// 左右どちらを使用するのか
+	public enum CursorStick
+	{
+		Left,
+		Right
+	}
+
+	/// <summary>
+	/// 発動SUPERボーナスの色ごとの数
+	/// </summary>
+	public struct SSColor
+	{
+		public int Red;
+		public int Blue;
+		public int Green;
+		public int Yellow;
+	}
+}
