@@ -9,20 +9,15 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 
-using Hound.Network;
-using Hound.Network.EventArgses.Client;
-using Hound.Network.EventArgses.Server;
 using Hound.Input;
 using Hound.Text;
 using Hound.Debug;
 using Hound.Scene;
-using Hound.State;
 using Hound.UI;
 
 using Microsoft.Xna.Framework.Audio;
 
 
-using Abi_2.Assets;
 using Abi_2.Utility;
 using Abi_2.Player;
 
@@ -32,8 +27,6 @@ using Hound.Debug;
 
 using Abi_2.PlayGame;
 
-using Hound.Jobs;
-using Hound.Threading;
 
 using Abi_2_Library.Media;
 using System.Threading;

@@ -118,13 +118,13 @@ namespace Abi_2.Credit
 
             // Visualizers are registered by name after the stage is created; the names must match
             // the ones the stage data refers to.
-            stage.AddVisualizer("TestVisualizer3", new Stage.Visualizer.CreateFunction(Visualizer.TestVisualizer3.CreateVisualizer));
+            stage.AddVisualizer("TestVisualizer3", new Abi_2.Stage.Visualizer.CreateFunction(Visualizer.TestVisualizer3.CreateVisualizer));
 
-            stage.AddVisualizer("BoneVisualizer", new Stage.Visualizer.CreateFunction(Visualizer.Bone.BoneVisualizer.CreateVisualizer));
-            stage.AddVisualizer("HexaVisualizer", new Stage.Visualizer.CreateFunction(Visualizer.Hexa.HexaVisualizer.CreateVisualizer));
-            stage.AddVisualizer("MirrorBallVisualizer", new Stage.Visualizer.CreateFunction(Visualizer.MirrorBall.MirrorBallVisualizer.CreateVisualizer));
-            stage.AddVisualizer("ButterflyVisualizer", new Stage.Visualizer.CreateFunction(Visualizer.Butterfly.ButterflyVisualizer.CreateVisualizer));
-            stage.AddVisualizer("LaserVisualizer", new Stage.Visualizer.CreateFunction(Visualizer.Laser.LaserVisualizer.CreateVisualizer));
+            stage.AddVisualizer("BoneVisualizer", new Abi_2.Stage.Visualizer.CreateFunction(Visualizer.Bone.BoneVisualizer.CreateVisualizer));
+            stage.AddVisualizer("HexaVisualizer", new Abi_2.Stage.Visualizer.CreateFunction(Visualizer.Hexa.HexaVisualizer.CreateVisualizer));
+            stage.AddVisualizer("MirrorBallVisualizer", new Abi_2.Stage.Visualizer.CreateFunction(Visualizer.MirrorBall.MirrorBallVisualizer.CreateVisualizer));
+            stage.AddVisualizer("ButterflyVisualizer", new Abi_2.Stage.Visualizer.CreateFunction(Visualizer.Butterfly.ButterflyVisualizer.CreateVisualizer));
+            stage.AddVisualizer("LaserVisualizer", new Abi_2.Stage.Visualizer.CreateFunction(Visualizer.Laser.LaserVisualizer.CreateVisualizer));
         }
 
         protected override void Dispose()

@@ -1,6 +1,5 @@
 using Abi_2.PlayGame;
 using Hound.Graphics;
-using Hound.Graphics.Geometry;
 using Hound.Graphics.SceneGraph;
 using Hound.Input;
 using Microsoft.Xna.Framework;

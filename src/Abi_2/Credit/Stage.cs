@@ -12,23 +12,17 @@ using System.Globalization;
 
 using Hound;
 using Hound.Audio;
-using Hound.Device;
 using Hound.Graphics;
 using Hound.Input;
-using Hound.InputEvent;
-using Hound.Network;
 using Hound.Utility;
-using Hound.Utility.StateMachine;
 using Hound.Graphics.SceneGraph;
 
 using Abi_2_Library;
-using Abi_2_Library.Data;
 using Abi_2_Library.Media;
 using Abi_2_Library.Stage;
 using Abi_2_Library.Credit;
 
 using Abi_2.Utility;
-using Abi_2.Camera;
 using Abi_2.Player;
 using Abi_2.PlayGame;
 using Abi_2.Stage;
@@ -60,13 +54,13 @@ namespace Abi_2.Credit
 
         #region	アイドルポジション描写用
         // ビジュアライザ
-        private Visualizer visualizer;
+        private Abi_2.Stage.Visualizer visualizer;
 
         // ビジュアライザを生成する時に使用するデリゲートのテーブル
-        private Dictionary<string, Visualizer.CreateFunction> VisualizerTable = new Dictionary<string, Visualizer.CreateFunction>();
+        private Dictionary<string, Abi_2.Stage.Visualizer.CreateFunction> VisualizerTable = new Dictionary<string, Abi_2.Stage.Visualizer.CreateFunction>();
 
         // ビジュアライザのリスト
-        private List<Visualizer.CreateFunction> VisualizeList = new List<Visualizer.CreateFunction>();
+        private List<Abi_2.Stage.Visualizer.CreateFunction> VisualizeList = new List<Abi_2.Stage.Visualizer.CreateFunction>();
 
         // ビジュアライザのデータ
         private Abi_2_Library.Media.VisualizationData vdata = new Abi_2_Library.Media.VisualizationData();
@@ -314,7 +308,7 @@ namespace Abi_2.Credit
 			// ビジュアライザの読みこみ
 			// スクリプト渡された名前と対応したビジュアライザを生成する。
 			// 渡された名前が空の場合は、ビジュアライザが登録されているものからランダムに選択する。
-			Visualizer.CreateFunction func;
+			Abi_2.Stage.Visualizer.CreateFunction func;
 			// An empty name picks at random from the registered visualizers, so AddVisualizer must
 			// have been called at least once before LoadContent. With an empty list, indexing
 			// VisualizeList fails.
@@ -782,7 +776,7 @@ namespace Abi_2.Credit
 		}
 
 		#region	[public]
-		public void AddVisualizer( string name, Visualizer.CreateFunction func )
+		public void AddVisualizer( string name, Abi_2.Stage.Visualizer.CreateFunction func )
 		{
 			if( string.IsNullOrEmpty( name ) )
 				throw new ArgumentNullException( "name" );

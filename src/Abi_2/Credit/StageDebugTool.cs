@@ -8,7 +8,6 @@ using Hound;
 using Hound.Debug;
 using Hound.Graphics;
 using Hound.Input;
-using Hound.PostEffect;
 using Hound.Utility;
 
 

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 using Abi_2_Library.Graphics;
-using Hound.Graphics.Primitive;
 
 
 using System;

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Hound;
 using Hound.Utility;
 using Hound.Audio;
-using Hound.Graphics.Primitive;
 
 namespace Abi_2.Effects
 {

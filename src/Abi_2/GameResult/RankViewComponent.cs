@@ -1,11 +1,8 @@
 using System;
 using Abi_2;
-using Abi_2.Scene;
-using Abi_2.FSScene;
 using Abi_2.GameResult;
 using Abi_2.PlayGame;
 using Hound;
-using Hound.Graphics.PostEffect;
 using Hound.Graphics.SceneGraph;
 using Hound.Utility;
 using Microsoft.Xna.Framework;

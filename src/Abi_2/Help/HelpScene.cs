@@ -6,8 +6,6 @@ using Hound.Scene;
 using Hound.UI;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Media;
-using Hound.Graphics.MolecularFormulaEffect;
 using Abi_2_Library.Utility;
 using Hound.Audio;
 

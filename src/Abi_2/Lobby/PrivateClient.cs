@@ -1,6 +1,5 @@
 using System.Threading;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Media;
 using Hound.UI;
 using Abi_2.Player;
 

@@ -1,9 +1,8 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.GamerServices;
-using Hound.IO;
 using Hound.Text;
-using Abi_2.Stage.Visualizer;
+using static Abi_2.Stage.Visualizer;
 
 namespace Abi_2.PlayGame
 {

@@ -1,13 +1,10 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Abi_2_Library.Effects;
 using Abi_2_Library.Media;
 using Abi_2_Library.Stage;
 using Abi_2_Library.Utility;
-using Hound.Content;
 using Hound.Debug;
-using Hound.Effects;
 using Hound.Graphics;
 using Hound.Graphics.SceneGraph;
 using Hound.Input;

@@ -11,7 +11,6 @@ using Abi_2.PlayGame;
 using Hound.Graphics;
 using Hound.Graphics.Sprite;
 using Abi_2_Library.Media;
-using Hound.Graphics.Primitive;
 
 namespace Abi_2.Stage
 {

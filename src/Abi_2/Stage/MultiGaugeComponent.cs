@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Abi_2_Library.Media;
 using Hound.Utility;
-using Abi_2.DataSet;
-using Hound.Utility.Collections;
 using Hound.Graphics.Sprite;
 using Abi_2.PlayGame;
 

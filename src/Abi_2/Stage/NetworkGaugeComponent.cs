@@ -11,7 +11,6 @@ using Hound;
 using Hound.Graphics;
 using Hound.Graphics.Sprite;
 using Hound.Utility;
-using Hound.Graphics.Primitive;
 using Abi_2;
 using Abi_2.PlayGame;
 using Abi_2.Player;

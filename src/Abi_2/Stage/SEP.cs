@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Abi_2_Library.Stage;
-using Abi_2_Library.PlayGame;
 
 namespace Abi_2.Stage
 {

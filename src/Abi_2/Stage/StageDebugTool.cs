@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Hound.Debug;
 using Hound.Input;
-using Hound.Extension;
 using Hound.Utility;
 using Abi_2_Library.Visualizer;
 

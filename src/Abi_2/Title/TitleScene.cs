@@ -17,7 +17,6 @@ using Abi_2.Utility;
 using Abi_2.Help;
 using Hound.UI;
 using Hound.Scene;
-using Hound.Effect;
 using Hound.Utility;
 using Hound.Text;
 using Hound.Audio;

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using Abi_2_Library.HoundProxy;
 
 namespace Abi_2.Utility
 {

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Hound.Base;
 using Hound.Graphics;
 using Abi_2.PlayGame;
 using Abi_2_Library.Menu;

@@ -7,10 +7,8 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Hound.Audio;
 using Abi_2_Library.Menu;
-using Hound.Arithmetic;
 
 namespace Abi_2.StageSelect.Objects {
 	class JacketRing : DrawableGameComponent {

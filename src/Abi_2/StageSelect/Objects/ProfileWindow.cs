@@ -7,15 +7,12 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Hound.Text;
 using Hound.Graphics;
 using Hound.Audio;
-using Hound.InputDevice;
 using Abi_2_Library.Menu;
 using Abi_2.PlayGame;
-using Abi_2.Gamercard;
-using Abi_2.Stage.Visualizer;
+using static Abi_2.Stage.Visualizer;
 using Abi_2_Library.Utility;
 using Abi_2_Library.Graphics;
 

@@ -82,7 +82,7 @@ namespace Abi_2.Visualizer.Gear
         private InstanceGearVertex[][] vertices;
         private int[] verticesIndeces = new int[7];
         private Effect effect;
-        private Canvas canvas;
+        private Objects.Canvas canvas;
         private ToonPaint toonPaint;
         private Vector2 lineSampleOfs;
         private float lineUpdateTime;
@@ -163,7 +163,7 @@ namespace Abi_2.Visualizer.Gear
             disposeList.Add(effect.Dispose);
 
             // キャンバス作成
-            canvas = new Canvas(Game);
+            canvas = new Objects.Canvas(Game);
             canvas.LoadContent(content);
             disposeList.Add(canvas.Dispose);
 

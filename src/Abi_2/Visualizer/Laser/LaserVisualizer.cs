@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using Abi_2.Stage;
-using Abi_2.Stage.Scene;
 using Abi_2.Visualizer.Laser.Objects;
 using Abi_2.Effects;
 

@@ -3,21 +3,10 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Abi_2_Library.Graphics;
 using Abi_2_Library.Media;
-using Abi_2.Scene.SceneData.Ocean;
 using Abi_2.Visualizer.Bone;
 using Abi_2.Effects;
-using Abi_2.Bone;
-using Abi_2.Scene.SceneData;
-using Abi_2.AVerData;
-using Abi_2.Media.Player;
-using Abi_2.Scene.SceneData.Room;
-using Abi_2.Scene.SceneData.FacetoGoddess;
-using Abi_2.AVerData.Tone;
-using Abi_2.Scene.SceneData.Text;
-using Abi_2.Scene.SceneData.Frame;
 
 // refraction shader
 

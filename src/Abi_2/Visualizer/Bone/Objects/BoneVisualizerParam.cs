@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Hound.Xml;
 using Abi_2_Library.Visualizer;
 
 namespace Abi_2.Visualizer.Bone.Objects

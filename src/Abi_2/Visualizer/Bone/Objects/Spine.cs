@@ -12,7 +12,6 @@ using Hound.Utility;
 using Abi_2_Library.Media;
 using Abi_2_Library.Visualizer;
 using Abi_2_Library.InstancedModelProcessor;
-using Abi_2_Library.InputManager;
 
 namespace Abi_2.Visualizer.Bone.Objects
 {

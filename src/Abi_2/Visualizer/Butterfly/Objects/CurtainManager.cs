@@ -1,117 +1,213 @@
 using System;
-using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using System.Runtime.InteropServices;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
+using Abi_2.Effects;
 
 namespace Abi_2.Visualizer.Butterfly.Objects
 {
     /// <summary>
-    /// The layout must match VertexElements: Vector3 at offset 0, packed Color at 12, Layer float
-    /// at 16, 20 bytes in total.
+    /// 幕の管理クラス
     /// </summary>
-    public struct CurtainVertex
+    internal class CurtainManager : IDisposable
     {
-        public Vector3 Position;
-        public Color Color;
-        public float Layer;
+        // ゲームアプリケーションインスタンス
+        private Game game;
 
-        public static int SizeInBytes { get { return Marshal.SizeOf(typeof(CurtainVertex)); } }
-        public static VertexElement[] VertexElements = new VertexElement[]
-        {
-            new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
-            new VertexElement(0, 12, VertexElementFormat.Color, VertexElementMethod.Default, VertexElementUsage.Color, 0),
-            new VertexElement(0, 16, VertexElementFormat.Single, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0),
-        };
-    }
+        // Visualizer設定パラメータ
+        private ButterflyVisualizerParam visualizerParam;
 
-    class CurtainInfo
-    {
-        public int PrimNum;
-        public Color Color;
-        public float RotateSpeed;
-        public int Layer;
-        public int Depth;
-    }
-    
-    /// <summary>
-    /// One fan layer: primNum triangles meeting at the origin, rotated about Z over time.
-    /// </summary>
-    class Curtain : IDisposable
-    {
-        Random rand;
-        int primNum;
-        public Matrix World { get; private set; }
-        float rotRadian;
-        public float RotateSpeed { get; set; }
+        // 乱数生成器
+        private Random rand;
 
-        public Curtain(int primNum, CurtainVertex[] vertexData, int vertexIndex, int layer, Random rand, CurtainInfo info)
-        {
-            this.rand = rand;
-            this.primNum = primNum;
-            World = Matrix.Identity;
-            rotRadian = 0;
-            RotateSpeed = info.RotateSpeed;
-            SetVertexData(vertexData, vertexIndex, info);
-        }
+        // 幕オブジェクト配列
+        private Curtain[] curtains;
+
+        // プリミティブ
+        private CustomSimplePrimitive<CurtainVertex> prim;
+
+        // エフェクトファイル
+        private Effect effect;
+
+        // 描画テクニック
+        private EffectTechnique effTechCurtain;
+
+        // 各エフェクトパラメータ
+        private EffectParameter effPrmWorld;
         /// <summary>
-        /// Fills 3·primNum vertices starting at vertexIndex. Random widths in [25, 99] split the
-        /// circle into 2·primNum slots and only the even slots are drawn, which leaves gaps between
-        /// blades.
+        /// World is an array of per-curtain matrices, one per curtain and in the same order as
+        /// curtains.
         /// </summary>
-        void SetVertexData(CurtainVertex[] vertexData, int vertexIndex, CurtainInfo info)
+        private EffectParameter effPrmView;
+        private EffectParameter effPrmProjection;
+        private EffectParameter effPrmAlphaChannel;
+
+        // ワールド変換行列
+        public Matrix World { private get; set; }
+
+        // ビュー変換行列
+        public Matrix View { private get; set; }
+
+        // プロジェクション変換行列
+        public Matrix Projection { private get; set; }
+
+        // アルファチャンネルテクスチャ
+        public Texture2D AlphaChannel { private get; set; }
+
+        // 扱うプリミティブの総数
+        private int primNum;
+
+        // 各幕オブジェクトのワールド変換行列
+        private Matrix[] curtainWorld;
+
+
+        /// <summary>
+        /// 初期化メソッド
+        /// </summary>
+        /// <param name="game">ゲームアプリケーションインスタンスの参照</param>
+        /// <param name="visualizerParam">Visualizer設定パラメータの参照</param>
+        public CurtainManager(Game game, ButterflyVisualizerParam visualizerParam)
         {
-            int[] segmentsS = new int[primNum * 2];
-            int[] segmentsR = new int[primNum * 2];
-            int totalS = 0;
-            int totalR = 0;
-            for (int j = 0; j < primNum * 2; j++)
-            {
-                segmentsS[j] = rand.Next(25, 100);
-                totalS += segmentsS[j];
-                segmentsR[j] = rand.Next(25, 100);
-                totalR += segmentsR[j];
-            }
-            int totalSegCount = 0;
-            for (int k = 0; k < primNum * 2; k++)
-            {
-                // Takes the angle before adding this slot's width, so slot k's centre is the
-                // running total of the widths before it.
-                float speed = MathHelper.TwoPi * totalSegCount / totalS;
-                totalSegCount += segmentsS[k];
-                float rotate = MathHelper.TwoPi * segmentsR[k] / totalR;
-                if ((k % 2) == 1) continue;
-                float len = info.Depth * 1.0f;
-                Vector3 one = new Vector3((float)Math.Sin(speed - (rotate / 2)) * len, (float)Math.Cos(speed - (rotate / 2)) * len, info.Depth);
-                Vector3 two = new Vector3((float)Math.Sin(speed + (rotate / 2)) * len, (float)Math.Cos(speed + (rotate / 2)) * len, info.Depth);
+            this.game = game;
+            this.visualizerParam = visualizerParam;
 
-                vertexData[vertexIndex + 0].Position = new Vector3(0, 0, 0);
-                vertexData[vertexIndex + 0].Color = info.Color;
-                vertexData[vertexIndex + 0].Layer = info.Layer;
-
-                vertexData[vertexIndex + 1].Position = one;
-                // The outer edges have alpha 0 and the centre is opaque, so each blade fades out
-                // toward its rim.
-                vertexData[vertexIndex + 1].Color = new Color(info.Color.R, info.Color.G, info.Color.B, 0);
-                vertexData[vertexIndex + 1].Layer = info.Layer;
-
-                vertexData[vertexIndex + 2].Position = two;
-                vertexData[vertexIndex + 2].Color = new Color(info.Color.R, info.Color.G, info.Color.B, 0);
-                vertexData[vertexIndex + 2].Layer = info.Layer;
-                vertexIndex += 1 * 3;
-            }
+            // This stays zero until LoadContent sums the curtain primitive counts.
+            primNum = 0;
         }
 
+
+        /// <summary>
+        /// コンテンツ読込みメソッド
+        /// </summary>
+        /// <param name="content"></param>
+        public void LoadContent(ContentManager content)
+        {
+            // LoadContent must run before Update, Draw or Dispose, because it creates curtains,
+            // prim and curtainWorld.
+            CurtainParam curtainParam = visualizerParam.CurtainParam;
+
+            // 乱数生成器を生成
+            rand = new Random();
+
+            // エフェクトファイル読み込み
+            effect = content.Load<Effect>("Visualizer/Butterfly/Fx/Curtain");
+
+            // 各要素の参照取得
+            effTechCurtain = effect.Techniques["Curtain"];
+            // These parameters are fetched once here and reused every frame in Draw. The parameter
+            // names have to match the Curtain effect.
+            effPrmWorld = effect.Parameters["World"];
+            effPrmView = effect.Parameters["View"];
+            effPrmProjection = effect.Parameters["Projection"];
+            effPrmAlphaChannel = effect.Parameters["AlphaChannel"];
+
+            // データ数（プリミティブの総数）を計算
+            primNum = 0;
+            // The buffer is sized from the sum of every curtain's PrimNum, so it holds primNum * 3
+            // vertices. With no curtain infos it gets zero vertices.
+            int n = curtainParam.CurtainInfos.Count;
+            for (int i = 0; i < n; i++)
+                primNum += curtainParam.CurtainInfos[i].PrimNum;
+
+            // プリミティブを生成
+            prim = new CustomSimplePrimitive<CurtainVertex>(game,
+                1, CurtainVertex.VertexElements,
+                CurtainVertex.SizeInBytes, primNum * 3);
+
+            // 幕オブジェクトを初期化
+            int remain = 0;    // 残りのプリミティブ数
+            curtains = new Curtain[n];
+            // Curtains are built back to front so each one's vertex offset is the total of the
+            // primitives after it. With counts 2, 3, 4, curtain 2 starts at vertex 0, curtain 1 at
+            // 12 and curtain 0 at 21, so index 0 sits at the end of the shared buffer.
+            for (int i = n - 1; i >= 0; i--)
+            {
+                // Each curtain writes its vertices into the shared prim.VertexData starting at
+                // remain * 3, because a triangle list takes three vertices per primitive.
+                curtains[i] = new Curtain(
+                    curtainParam.CurtainInfos[i].PrimNum,
+                    prim.VertexData, remain * 3,
+                    curtainParam.CurtainInfos[i].Layer, rand,
+                    curtainParam.CurtainInfos[i]);
+                // This must run after the curtain is built, since the offset passed in has to
+                // leave out the curtain's own primitives.
+                remain += curtainParam.CurtainInfos[i].PrimNum;
+            }
+
+            // 作成した頂点座標データを転送
+            prim.SetData();
+
+            // 各幕オブジェクトのワールド変換行列を格納する配列を初期化
+            curtainWorld = new Matrix[n];
+        }
+
+
+        // 破棄処理
         public void Dispose()
         {
+            if (prim != null)
+            {
+                prim.Dispose();
+                prim = null;
+            }
+
+            // Dispose calls curtains.Length, so it throws if LoadContent has never run and
+            // curtains is still null.
+            for (int i = 0; i < curtains.Length; i++)
+            {
+                if (curtains[i] != null)
+                {
+                    curtains[i].Dispose();
+                    curtains[i] = null;
+                }
+            }
+
+            if (effect != null)
+            {
+                effect.Dispose();
+                effect = null;
+            }
         }
 
+
+        /// <summary>
+        /// 更新メソッド
+        /// </summary>
+        /// <param name="gameTime">ゲーム時間情報</param>
         public void Update(GameTime gameTime)
         {
-            // The speed is in radians per millisecond and the angle is never wrapped.
-            rotRadian += (float)gameTime.ElapsedGameTime.TotalMilliseconds * RotateSpeed;
-            World = Matrix.CreateRotationZ(rotRadian);
+            // 各幕オブジェクトの更新処理
+            for (int i = 0; i < curtains.Length; i++)
+                curtains[i].Update(gameTime);
+        }
+
+
+        /// <summary>
+        /// 描画メソッド
+        /// </summary>
+        /// <param name="gameTime">ゲーム時間情報</param>
+        public void Draw(GameTime gameTime)
+        {
+            // 幕のワールド変換行列を描画直前に計算
+            for (int i = 0; i < curtains.Length; i++)
+                curtainWorld[i] = curtains[i].World * World;
+
+            // エフェクトパラメータのセット
+            effPrmWorld.SetValue(curtainWorld);
+            // World, View, Projection and AlphaChannel have no default here. The scene has to
+            // assign them before Draw, or the effect receives default values.
+            effPrmView.SetValue(View);
+            effPrmProjection.SetValue(Projection);
+            effPrmAlphaChannel.SetValue(AlphaChannel);
+
+            // 幕を描画
+            prim.Draw(effect, effTechCurtain,
+                0, PrimitiveType.TriangleList, primNum);
+
         }
     }
 }

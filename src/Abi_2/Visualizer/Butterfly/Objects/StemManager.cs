@@ -5,7 +5,6 @@ using Hound.Utility;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
-using Abi_2.Utilities;
 
 namespace Abi_2.Visualizer.Butterfly.Objects
 {

@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Hound;
 using Hound.Utility;
-using Hound.Utility.TripleBuffer;
-using Hound.Utility.ObSocket.Shared;
 
 namespace Abi_2.Visualizer.Gear.Objects
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Hound.Xml;
 
 namespace Abi_2.Visualizer.Gear.Objects
 {

@@ -5,8 +5,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Hound;
 using Hound.Utility;
-using Hound.Logic.Audio;
-using Hound.Logic.Network;
 using Abi_2.Effects;
 
 namespace Abi_2.Visualizer.Hexa.Objects

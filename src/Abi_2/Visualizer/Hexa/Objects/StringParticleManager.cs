@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Runtime.InteropServices;
 using Hound.Utility;
-using Abi_2_Library.Core;
-using Abi_2.Utilities;
 
 using Abi_2.Effects;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Hound.Input;
-using Abi_2_Library.Input;
 using Abi_2_Library.Graphics;
 
 namespace Abi_2.Visualizer.Laser.Objects
