@@ -138,6 +138,9 @@ namespace Abi_2
 
             Components.Add(networkmanager);
 
+            AddComponent(new DebugManager(this), UpdateOrder.Debug, DrawOrder.Debug);
+            AddComponent(new DebugCommandUI(this), UpdateOrder.DebugCommand, DrawOrder.DebugCommand);
+
             NetworkSession.InviteAccepted += new EventHandler<InviteAcceptedEventArgs>(SessionInviteAcceptedEventHandler);
 
             scenemanager.ChangeScene(new Title.TitleScene(scenemanager));

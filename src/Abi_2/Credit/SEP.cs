@@ -171,7 +171,7 @@ namespace Abi_2.Credit
                 this.tableY = seproot;
                 // The P1 stick gets weaker rumble than the other stick, here and in every later
                 // rumble call.
-                if (stick == CursorStick.P1)
+                if (stick == CursorStick.Left)
                 {
                     player.SetVibration(stick, 0.1f, 200);
                 }
@@ -286,7 +286,7 @@ namespace Abi_2.Credit
                 //テストとしてリンクの隣にある奴にバイブレーションをお見舞いする
                 if (root.CatchPlayer != null)
                 {
-                    if (root.StickType == CursorStick.P1)
+                    if (root.StickType == CursorStick.Left)
                     {
                         root.CatchPlayer.SetVibration(root.StickType, 0.2f, 300);
                     }
@@ -681,7 +681,7 @@ namespace Abi_2.Credit
 
                             if (target.Seproot.CatchPlayer != null)
                             {
-                                if (target.Seproot.StickType == CursorStick.P1)
+                                if (target.Seproot.StickType == CursorStick.Left)
                                 {
                                     target.Seproot.CatchPlayer.SetVibration(target.Seproot.StickType, 0.4f, 400);
                                 }

@@ -263,6 +263,7 @@ namespace Abi_2.Credit
 				Cursor.SetControllerInfo(0, playerlist[0].Cursors[0]);
 				Cursor.SetControllerInfo(1, playerlist[0].Cursors[1]);
 				Components.Add(playerlist[0]);
+				Components.Add(playerlist[0].Vibration = vibration[0] = new VibrationComponent(Game, PlayerManager.PlayerInfo[0].Index));
 
 				if (GameInfoService.GameMode == GameMode.Multi)
 				{
@@ -270,6 +271,7 @@ namespace Abi_2.Credit
 					Cursor.SetControllerInfo(2, playerlist[1].Cursors[0]);
 					Cursor.SetControllerInfo(3, playerlist[1].Cursors[1]);
 					Components.Add(playerlist[1]);
+					Components.Add(playerlist[1].Vibration = vibration[1] = new VibrationComponent(Game, PlayerManager.PlayerInfo[1].Index));
 				}
 			}
 

@@ -118,7 +118,7 @@ namespace Abi_2.GameResult
                     {
                         rank[i] = (RankType)index;
                         int currentrank=(int)gameinfo.StageRank[gameinfo.StageNo];
-                        if (currentrank != (int)StageRankType.NoRank)
+                        if (currentrank != (int)StageRankType.Unknown)
                         {
                             // Lower index means better rank, so an index equal to or above the
                             // saved one is not an improvement and the saved rank is kept.

@@ -428,7 +428,7 @@ namespace Abi_2.Lobby
                     {
                         // Reaching the lobby state without a connection type would leave every
                         // later step without a session, so this is treated as fatal.
-                        if (networkManager.ConnectType == ConnectType.NoConnect)
+                        if (networkManager.ConnectType == ConnectType.Invalid)
                         {
                             throw new Exception("通信が確立していません");
                         }

@@ -14,6 +14,7 @@ using Hound.Utility;
 using Abi_2;
 using Abi_2.PlayGame;
 using Abi_2.Player;
+using Abi_2_Library.Stage;
 
 namespace Abi_2.Stage
 {
@@ -527,7 +528,7 @@ namespace Abi_2.Stage
 			// アイテムの描画
 			if (stage.PlayerList[player] != null)
 			{
-				if (stage.PlayerList[player].Item != Stage.Item.None)
+				if (stage.PlayerList[player].Item != ItemType.Invalid)
 				{
 					// Item values start at 1 after None, so 1 is subtracted to index the time
 					// table and the icon list. rectangley is the time already used. While it is
@@ -611,14 +612,14 @@ namespace Abi_2.Stage
 					Color gaugeColor = Color.Red;
 					switch (i)
 					{
-						case (int)Stage.Track.Red:
+						case (int)StageColorType.Red:
 							gaugeColor = Color.Red;
 							break;
 
-						case (int)Stage.Track.Green:
+						case (int)StageColorType.Green:
 							gaugeColor = Color.Green;
 							break;
-						case (int)Stage.Track.Blue:
+						case (int)StageColorType.Blue:
 							gaugeColor = Color.Blue;
 							break;
 					}

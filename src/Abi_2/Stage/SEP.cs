@@ -222,7 +222,7 @@ namespace Abi_2.Stage
                 tableY = center;
 
                 //振動
-                if (stick == CursorStick.Blue)
+                if (stick == CursorStick.Left)
                 {
                     player.SetVibration(stick, 0.1f, 200);
                 }
@@ -367,7 +367,7 @@ namespace Abi_2.Stage
 
                 if (root.CatchPlayer != null)
                 {
-                    if (root.StickType == CursorStick.Blue)
+                    if (root.StickType == CursorStick.Left)
                     {
                         root.CatchPlayer.SetVibration(root.StickType, 0.2f, 300);
                     }
@@ -819,7 +819,7 @@ namespace Abi_2.Stage
                         counter += 2000;
                         if (target.Seproot.CatchPlayer != null)
                         {
-                            if (target.Seproot.StickType == CursorStick.Blue)
+                            if (target.Seproot.StickType == CursorStick.Left)
                             {
                                 target.Seproot.CatchPlayer.SetVibration(target.Seproot.StickType, 0.4f, 400);
                             }
@@ -901,7 +901,7 @@ namespace Abi_2.Stage
                     // the player has no item. The item type is the colour index + 1.
                     if (colorcheck[i] == 4)
                     {
-                        if (info.Item == ItemType.Non)
+                        if (info.Item == ItemType.Invalid)
                         {
                             info.Item = (ItemType)(i + 1);
                             stage.Network.SendItemGet(info.Item);

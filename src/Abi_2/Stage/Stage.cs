@@ -343,6 +343,7 @@ namespace Abi_2.Stage
 				Cursor.SetControllerInfo(0, playerlist[0].Cursors[0]);
 				Cursor.SetControllerInfo(1, playerlist[0].Cursors[1]);
 				Components.Add(playerlist[0]);
+				Components.Add(playerlist[0].Vibration = vibration[0] = new Abi_2.Utility.VibrationComponent(Game, PlayerManager.PlayerInfo[0].Index));
 				
 				if (GameInfoService.GameMode == Abi_2.PlayGame.GameMode.Multi)
 				{
@@ -350,6 +351,7 @@ namespace Abi_2.Stage
 					Cursor.SetControllerInfo(2, playerlist[1].Cursors[0]);
 					Cursor.SetControllerInfo(3, playerlist[1].Cursors[1]);
 					Components.Add(playerlist[1]);
+					Components.Add(playerlist[1].Vibration = vibration[1] = new Abi_2.Utility.VibrationComponent(Game, PlayerManager.PlayerInfo[1].Index));
 				}
 
 				//共通情報に適用（暫定的）
@@ -1092,7 +1094,7 @@ namespace Abi_2.Stage
 								{
 								
 									// On easy difficulty blue panels cannot be hit.
-									if (GameInfoService.Difficulty == GameInfoService.DifficultLevel.Easy &&
+									if (GameInfoService.Difficulty == PlayGame.GameDifficultyType.Easy &&
 										scorelist[j].color == StageColorType.Blue)
 									{
 										continue;
@@ -1276,7 +1278,7 @@ namespace Abi_2.Stage
 														//ソース追加(Vibrate)
 														if (sep.GetRoot().CatchPlayer != null)
 														{
-															if (sep.GetRoot().StickType == ControllerType.Left)
+															if (sep.GetRoot().StickType == CursorStick.Left)
 															{
 																sep.GetRoot().CatchPlayer.SetVibration(sep.GetRoot().StickType, 0.6f, 600);
 															}

@@ -184,7 +184,7 @@ namespace Abi_2.Stage
                                 this.gamescene.Stage.AudioManager.PlaySE("Common", "SE_36_Touch3");
                                 break;
                             case GamePacketType.ItemUse:
-                                if (this.gamescene.Stage.PlayerList[1].Item != ItemType.None)
+                                if (this.gamescene.Stage.PlayerList[1].Item != ItemType.Invalid)
                                 {
                                     this.gamescene.Stage.PlayerList[1].IsUseItem = true;
                                     this.gamescene.Stage.AudioManager.PlaySE("Common", "SE_00_Decide_re");

@@ -823,7 +823,7 @@ namespace Abi_2.StageSelect
             for (int i = 0; i < stageList.GroupList.Group[gameInfo.StageGroup].Stage.Count; i++)
             {
                 string ssFilepath = "Stage/" + stageList.GroupList.Group[gameInfo.StageGroup].Stage[i];
-                stageInfos.Add(new StageInfo(ssFilepath, content.Load<StageData>(content.RootDirectory + "/" + ssFilepath), gameInfo.TextList));
+                stageInfos.Add(new StageInfo(ssFilepath, content.Load<StageData>(ssFilepath), gameInfo.TextList));
             }
         }
 
@@ -1249,7 +1249,7 @@ namespace Abi_2.StageSelect
         private bool InputSelectSong(GamePadState oldPadState, GamePadState gamePadState)
         {
             // Aボタン確認
-            if (enableSongSelect && profileWindow.GetState() == ProfileWindow.STATE.NORMAL)
+            if (enableSongSelect && profileWindow.GetState() == ProfileWindow.State.Visible)
             {
                 if (oldPadState.Buttons.A != ButtonState.Pressed && gamePadState.Buttons.A == ButtonState.Pressed)
                 {
@@ -1359,7 +1359,7 @@ namespace Abi_2.StageSelect
         /// <param name="gamePadState"></param>
         private bool InputLevel(GamePadState oldPadState, GamePadState gamePadState)
         {
-            if (!enableSongSelect || levelWindow.GetState() != LevelWindow.STATE.NORMAL)
+            if (!enableSongSelect || levelWindow.GetState() != LevelWindow.State.Visible)
             {
                 return false;
             }

@@ -116,7 +116,7 @@ namespace Abi_2.Visualizer.Butterfly.Objects
 
         // 他Fxからの参照用
 
-        public ANIMETYPE AnimeType = ANIMETYPE.RIPPLE;
+        public ANIMETYPE AnimeType = ANIMETYPE.Ripple;
 
         public float Alpha;                     //!< 透過率
         public float AliveTime = 0.0f;          //!< 生存時間

@@ -324,7 +324,7 @@ namespace Abi_2.Visualizer.Hexa.Objects
           {
             int nx,ny;
             ConvMapPosition(x, y, direction, out nx, out ny);
-            if (MapPositionValuation(nx, ny) && Map[nx, ny].PrimitiveState == Hexagon.PRIMITIVESTATE.PRIMITIVESTATE_NA)
+            if (MapPositionValuation(nx, ny) && Map[nx, ny].PrimitiveState == Hexagon.PRIMITIVESTATE.PRIMITIVESTATE_NONE)
             {
               int nnx,nny;
               int un_x, un_y;
@@ -394,7 +394,7 @@ namespace Abi_2.Visualizer.Hexa.Objects
     private void RegistUpdate(int x, int y)
     {
       if (
-        Map[x, y].OutlineState[0] == Hexagon.OUTLINESTATE.OUTLINESTATE_NA && Map[x, y].OutlineState[1] == Hexagon.OUTLINESTATE.OUTLINESTATE_NA && Map[x, y].OutlineState[2] == Hexagon.OUTLINESTATE.OUTLINESTATE_NA && Map[x, y].PrimitiveState == Hexagon.PRIMITIVESTATE.PRIMITIVESTATE_NA
+        Map[x, y].OutlineState[0] == Hexagon.OUTLINESTATE.OUTLINESTATE_NONE && Map[x, y].OutlineState[1] == Hexagon.OUTLINESTATE.OUTLINESTATE_NONE && Map[x, y].OutlineState[2] == Hexagon.OUTLINESTATE.OUTLINESTATE_NONE && Map[x, y].PrimitiveState == Hexagon.PRIMITIVESTATE.PRIMITIVESTATE_NONE
       )
       {
         listUpdate.Add(y * MapWidth + x);
@@ -505,7 +505,7 @@ namespace Abi_2.Visualizer.Hexa.Objects
     {
       for (int i=0; i<movePatterns.Length; i++)
       {
-        if (movePatterns[i].Pattern == MovePattern.PATTERN.PATTERN_NA)
+        if (movePatterns[i].Pattern == MovePattern.PATTERN.PATTERN_NONE)
         {
           MovePatternInfo info = movePatterns[i].AddReserveMovePatternInfo(pattern);
           info.Direction = direction;

@@ -1,0 +1,9 @@
+// A credit string: its text key (may be empty) and its background colour (a BACK_* colour).
+namespace Abi_2_Library.Credit
+{
+    public class CreditScoreDefinition
+    {
+        public string String;
+        public CreditStageColorType color;
+    }
+}

@@ -1,0 +1,11 @@
+// A song of the game's song list, as the stages see it.
+using System;
+
+namespace Abi_2_Library.Media
+{
+    public interface ISong
+    {
+        string Name { get; }
+        TimeSpan Duration { get; }
+    }
+}

@@ -1,0 +1,15 @@
+// The colours of a stage's panels (Red, Blue, Green, Yellow index the colour tables) and of the players.
+namespace Abi_2_Library.Stage
+{
+    public enum StageColorType
+    {
+        Red,
+        Blue,
+        Green,
+        Yellow,
+        White,
+        Player,
+        Enemy,
+        RED = Red,
+    }
+}

@@ -1,0 +1,7 @@
+// Replacement for Hound.Debug.TimeRuler: the game only declares a field of this type.
+namespace Hound.Debug
+{
+    public class TimeRuler
+    {
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for XNA 3.1 GameTime: game and real time of the current frame.
+using System;
+
+namespace Microsoft.Xna.Framework
+{
+    public class GameTime
+    {
+        public GameTime()
+        {
+        }
+
+        public TimeSpan ElapsedGameTime { get; internal set; }
+        public TimeSpan TotalGameTime { get; internal set; }
+        public TimeSpan ElapsedRealTime { get; internal set; }
+        public TimeSpan TotalRealTime { get; internal set; }
+        public bool IsRunningSlowly { get; internal set; }
+    }
+}
