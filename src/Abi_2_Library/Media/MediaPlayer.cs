@@ -23,6 +23,8 @@ namespace Abi_2_Library.Media
         // The playing song's cue of each track (null where the song has no such track).
         readonly Cue[] cues = new Cue[TrackCount];
         TimeSpan position;
+        // Set by Stop while a song plays: as with a cue, the stop completes on the next update.
+        bool stopping;
 
         public MediaPlayer(Game game, AudioManager audioManager)
             : base(game)
@@ -89,6 +91,7 @@ namespace Abi_2_Library.Media
             }
             IsError = false;
             State = MediaState.Playing;
+            stopping = false;
         }
 
         public void Pause()
@@ -111,11 +114,11 @@ namespace Abi_2_Library.Media
             State = MediaState.Playing;
         }
 
-        /// <summary>Stops the song and puts the position back to its start.</summary>
+        /// <summary>Stops the song and puts the position back to its start; State turns Stopped on the next update.</summary>
         public void Stop()
         {
             StopCues();
-            State = MediaState.Stopped;
+            stopping = State != MediaState.Stopped;
             position = TimeSpan.Zero;
         }
 
@@ -143,7 +146,12 @@ namespace Abi_2_Library.Media
 
         public override void Update(GameTime gameTime)
         {
-            if (State == MediaState.Playing)
+            if (stopping)
+            {
+                stopping = false;
+                State = MediaState.Stopped;
+            }
+            else if (State == MediaState.Playing)
             {
                 position += gameTime.ElapsedGameTime;
                 if (position >= ActiveSong.Duration)

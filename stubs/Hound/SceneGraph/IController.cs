@@ -1,7 +1,10 @@
-// Replacement for Hound's IController: marks an object that controls a scene graph node (SceneGraphNode.Controller).
+// Replacement for Hound's IController: controls a scene graph node (SceneGraphNode.Controller), called on each of its updates.
+using Microsoft.Xna.Framework;
+
 namespace Hound.Graphics.SceneGraph
 {
     public interface IController
     {
+        void UpdateNode(SceneGraphNode target, GameTime gameTime);
     }
 }

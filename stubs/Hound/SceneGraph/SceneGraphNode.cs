@@ -84,6 +84,8 @@ namespace Hound.Graphics.SceneGraph
         {
             absolute = Transform;
             HasUpdated = true;
+            if (Controller != null)
+                Controller.UpdateNode(this, gametime);
             Update(parent, gametime);
         }
 

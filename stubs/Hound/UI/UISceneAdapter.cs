@@ -188,7 +188,8 @@ namespace Hound.UI
 
         void HandlePad(GamePadState now, GamePadState before)
         {
-            if (Pressed(now, before, Buttons.A))
+            // A and Start both decide, as the game's entry (PlayerManager.EntryPlayer) takes either.
+            if (Decide(now) && !Decide(before))
             {
                 UIButtonNodeAdapter button = Focus as UIButtonNodeAdapter;
                 if (button != null && button.Enable)
@@ -201,7 +202,7 @@ namespace Hound.UI
                 }
                 return;
             }
-            if (armed != null && before.IsButtonDown(Buttons.A) && !now.IsButtonDown(Buttons.A))
+            if (armed != null && Decide(before) && !Decide(now))
             {
                 UIButtonNodeAdapter button = armed;
                 armed = null;
@@ -225,6 +226,11 @@ namespace Hound.UI
                 Move(2);
             else if (Direction(now, 3) && !Direction(before, 3))
                 Move(3);
+        }
+
+        static bool Decide(GamePadState state)
+        {
+            return state.IsButtonDown(Buttons.A) || state.IsButtonDown(Buttons.Start);
         }
 
         static bool Pressed(GamePadState now, GamePadState before, Buttons button)
