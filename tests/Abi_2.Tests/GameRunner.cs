@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Abi_2.Tests
+{
+    /// <summary>
+    /// Starts GameMain as Program does, with the input lines in place of standard input, and
+    /// returns what it printed. The full version is set only here, and set back after the run.
+    /// </summary>
+    internal static class GameRunner
+    {
+        public static string Run(string input, bool fullVersion = false, string storage = null, Action<GameMain> inspect = null)
+        {
+            StandIn.Reset();
+            StringWriter output = new StringWriter();
+            StandIn.Input = new StringReader(input);
+            StandIn.Output = output;
+            StandIn.StorageFolder = storage ?? NewStorage();
+            Guide.SimulateTrialMode = !fullVersion;
+            try
+            {
+                using (GameMain game = new GameMain())
+                {
+                    game.Run();
+                    if (inspect != null)
+                        inspect(game);
+                }
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+                StandIn.Input = Console.In;
+                StandIn.Output = Console.Out;
+            }
+            return output.ToString();
+        }
+
+        public static string NewStorage()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "Abi_2.Tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+    }
+}
