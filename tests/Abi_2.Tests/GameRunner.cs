@@ -11,10 +11,11 @@ namespace Abi_2.Tests
     /// <summary>
     /// Starts GameMain as Program does, with the input lines in place of standard input, and
     /// returns what it printed. The full version is set only here, and set back after the run.
+    /// setup runs just before the game does (to add a component, or wrap StandIn.Input).
     /// </summary>
     internal static class GameRunner
     {
-        public static string Run(string input, bool fullVersion = false, string storage = null, Action<GameMain> inspect = null)
+        public static string Run(string input, bool fullVersion = false, string storage = null, Action<GameMain> inspect = null, Action<GameMain> setup = null)
         {
             StandIn.Reset();
             StringWriter output = new StringWriter();
@@ -26,6 +27,8 @@ namespace Abi_2.Tests
             {
                 using (GameMain game = new GameMain())
                 {
+                    if (setup != null)
+                        setup(game);
                     game.Run();
                     if (inspect != null)
                         inspect(game);

@@ -403,8 +403,8 @@ namespace Abi_2.PlayGame
                             {
                                 if (Network != null)
                                 {
-                                    // IsSyncScore is set to true just before it is tested, so over
-                                    // a network the condition below passes at once.
+                                    // Setting IsSyncScore sends this side's score once; reading it
+                                    // is true once the partner's score has arrived.
                                     Network.IsSyncScore = true;
                                 }
 

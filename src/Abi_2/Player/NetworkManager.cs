@@ -421,6 +421,9 @@ namespace Abi_2.Player
 
             state = NetworkStateType.Initial;
             framesSinceLastSend = 0;
+            // What was written for the old session and never sent (a quit written after the
+            // disconnect) must not go out to the next session's partner.
+            packetwriter = new PacketWriter();
 
         }
 

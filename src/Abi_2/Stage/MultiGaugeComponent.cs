@@ -481,7 +481,7 @@ namespace Abi_2.Stage
 				if ( stage.TrackPower[i] > 0 ) {
 					// The height scales from 0 to 446 px over the full power range. For example, a
 					// power of half the maximum gives 223 px.
-					int h = (int)(MaxGaugeHeight / stage.MaxAdditionTime * trackPower[i]);
+					int h = (int)((float)MaxGaugeHeight / stage.MaxAdditionTime * trackPower[i]);
 					int maxY = posY + h;
 
 					// The bar is at least 1 px high whenever it is drawn.

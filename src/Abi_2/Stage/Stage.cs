@@ -758,9 +758,9 @@ namespace Abi_2.Stage
 #region StateMethod
 
 		/// <summary>
-		/// In network play IsReady is set just before it is read, so the start condition always
-		/// holds once the network manager exists. On level 1, local multiplayer seeds tracks 0 and
-		/// 1 through the player stacks so the ownership sums include them.
+		/// In network play setting IsReady only sends this side's ready; reading it is true once
+		/// the partner's has arrived, so the start waits for both. On level 1, local multiplayer
+		/// seeds tracks 0 and 1 through the player stacks so the ownership sums include them.
 		/// </summary>
 		private void UpdateStartWait(GameTime gameTime)
 		{
@@ -1044,8 +1044,8 @@ namespace Abi_2.Stage
 		}
 
 		/// <summary>
-		/// Same pattern as start: IsGameEnd is set before it is checked, so exit completes in a
-		/// single update.
+		/// Same pattern as start: setting IsGameEnd sends this side's end, and the exit waits until
+		/// the partner's has arrived.
 		/// </summary>
 		void UpdateExit(GameTime gameTime)
 		{

@@ -10,6 +10,7 @@ namespace Abi_2_Library.InstancedModelProcessor
     {
         GraphicsDevice device;
         VertexDeclaration declaration;
+        EffectTechnique technique;
         int pass;
 
         /// <summary>Asset name of the part's effect.</summary>
@@ -38,7 +39,8 @@ namespace Abi_2_Library.InstancedModelProcessor
 
         internal void SetInstancingTechnique(InstancingTechnique technique, VertexElement[] instanceVertexElements)
         {
-            Effect.CurrentTechnique = Effect.Techniques[technique.ToString()];
+            this.technique = Effect.Techniques[technique.ToString()];
+            Effect.CurrentTechnique = this.technique;
             declaration = instanceVertexElements == null ? null : new VertexDeclaration(device, instanceVertexElements);
         }
 
@@ -53,6 +55,10 @@ namespace Abi_2_Library.InstancedModelProcessor
             if (Effect == null)
                 throw new InvalidOperationException("The instanced model part has no effect.");
             pass = passIndex;
+            // The effect asset may be shared with the caller's own drawing (same name, same cached
+            // effect), so the part's instancing technique is selected again for each draw.
+            if (technique != null)
+                Effect.CurrentTechnique = technique;
             Effect.Parameters["View"].SetValue(view);
             Effect.Parameters["Projection"].SetValue(projection);
             Effect.Parameters["EyePosition"].SetValue(eyePosition);

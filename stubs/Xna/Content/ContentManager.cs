@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml.Linq;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -93,7 +94,17 @@ namespace Microsoft.Xna.Framework.Content
                     Name = assetName
                 };
             if (type == typeof(Effect))
-                return new Effect(GraphicsDevice, assetName);
+            {
+                // An optional <root>/<name>.xml gives techniques and their pass counts:
+                // <Effect><Technique Name="T" Passes="6"/></Effect>; otherwise a technique has one pass.
+                Effect effect = new Effect(GraphicsDevice, assetName);
+                if (File.Exists(FilePath(assetName)))
+                {
+                    foreach (XElement technique in XDocument.Load(FilePath(assetName)).Root.Elements("Technique"))
+                        _ = effect.Techniques[(string)technique.Attribute("Name")].Passes[(int)technique.Attribute("Passes") - 1];
+                }
+                return effect;
+            }
 
             string path = FilePath(assetName);
             if (!File.Exists(path))

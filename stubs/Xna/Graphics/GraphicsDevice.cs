@@ -41,6 +41,14 @@ namespace Microsoft.Xna.Framework.Graphics
         // Setting a target makes the viewport its size, as XNA does; null goes back to the back buffer.
         public void SetRenderTarget(int renderTargetIndex, RenderTarget2D renderTarget)
         {
+            if (renderTargetIndex == 0 && renderTargets[0] != renderTarget)
+            {
+                if (renderTargets[0] is RenderTarget2D previous)
+                    previous.Resolve();
+                if (renderTarget != null)
+                    renderTarget.Drawn.Clear();
+                ScreenLog.Target = renderTarget;
+            }
             renderTargets[renderTargetIndex] = renderTarget;
             if (renderTargetIndex != 0)
                 return;

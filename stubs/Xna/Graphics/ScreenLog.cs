@@ -1,4 +1,4 @@
-// Stand-in's record of what a frame draws (no XNA counterpart): the `screen` input line prints it.
+// Stand-in's record of what a frame draws (no XNA counterpart): the `screen` input line prints it; a render target's texture drawn in a later frame lists its lines, indented, under its sprite line.
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -10,9 +10,32 @@ namespace Microsoft.Xna.Framework.Graphics
         // Effects whose Begin was called and whose End was not yet; the last one is the one drawing.
         static readonly List<Effect> begun = new List<Effect>();
 
-        internal static void Record(string line) { records.Add(line); }
+        // The device's render target 0 (null: the back buffer).
+        internal static RenderTarget2D Target;
 
-        internal static void BeginFrame() { records.Clear(); }
+        internal static int Frame { get; private set; }
+
+        internal static void Record(string line)
+        {
+            records.Add(line);
+            if (Target != null)
+                Target.Drawn.Add(line);
+        }
+
+        // What a render target's texture shows, when that was drawn in an earlier frame (this frame's draws are already listed).
+        internal static void RecordContent(Texture2D texture)
+        {
+            if (texture == null || texture.Content == null || texture.ContentFrame == Frame)
+                return;
+            foreach (string line in texture.Content)
+                Record("  " + line);
+        }
+
+        internal static void BeginFrame()
+        {
+            records.Clear();
+            Frame++;
+        }
 
         internal static void Print()
         {
@@ -25,6 +48,7 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             records.Clear();
             begun.Clear();
+            Target = null;
         }
 
         internal static void EffectBegun(Effect effect)

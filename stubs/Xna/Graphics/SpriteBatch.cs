@@ -77,6 +77,7 @@ namespace Microsoft.Xna.Framework.Graphics
             string name = texture == null || string.IsNullOrEmpty(texture.Name) ? "-" : texture.Name;
             ScreenLog.Record("sprite " + name + " " + ScreenLog.Number(x) + "," + ScreenLog.Number(y) + ","
                 + ScreenLog.Number(w) + "," + ScreenLog.Number(h));
+            ScreenLog.RecordContent(texture);
         }
 
         static void RecordText(string text, float x, float y)

@@ -7,6 +7,10 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         Array data;
 
+        // A render target's texture: the screen lines resolved into it and the frame they were drawn in.
+        internal string[] Content;
+        internal int ContentFrame;
+
         public Texture2D(GraphicsDevice graphicsDevice, int width, int height)
             : this(graphicsDevice, width, height, 1, TextureUsage.None, SurfaceFormat.Color) { }
 
