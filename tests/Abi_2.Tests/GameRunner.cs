@@ -50,4 +50,25 @@ namespace Abi_2.Tests
             return folder;
         }
     }
+
+    // Runs the test's step on the game thread, between two frames, where the input has a "# mark" line.
+    sealed class MarkedInput : TextReader
+    {
+        readonly TextReader script;
+        readonly Action mark;
+
+        public MarkedInput(TextReader script, Action mark)
+        {
+            this.script = script;
+            this.mark = mark;
+        }
+
+        public override string ReadLine()
+        {
+            string line = script.ReadLine();
+            if (line == "# mark")
+                mark();
+            return line;
+        }
+    }
 }
