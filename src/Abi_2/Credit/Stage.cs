@@ -251,6 +251,9 @@ namespace Abi_2.Credit
 			wirenode = new WireFieldNode(SceneGraph, this);
 			Fieldbone.AddChild(wirenode);
 
+			sepnode = new SepNode(SceneGraph, this);
+			Fieldbone.AddChild(sepnode);
+
 			// Cursor and playerlist are created only when UseController is set. Reset and IsPause
 			// call Cursor without a null check.
 			if (StageData.UseController)
