@@ -43,6 +43,21 @@ namespace Abi_2.Tests
             return output.ToString();
         }
 
+        /// <summary>
+        /// Called from a marked line, holds the game's thread until its own background work (the
+        /// save and load threads) shows its result, at most 10 s: frames run far faster than 60 a second.
+        /// </summary>
+        public static void WaitFor(Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (!done())
+            {
+                if (DateTime.Now > end)
+                    throw new TimeoutException("the game's background work did not finish");
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
         public static string NewStorage()
         {
             string folder = Path.Combine(Path.GetTempPath(), "Abi_2.Tests", Guid.NewGuid().ToString("N"));

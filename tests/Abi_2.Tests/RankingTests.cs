@@ -5,6 +5,7 @@ using System.Threading;
 using System.Xml.Serialization;
 using Abi_2.Player;
 using Abi_2.PlayGame;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace Abi_2.Tests
@@ -50,7 +51,8 @@ namespace Abi_2.Tests
             Assert.True(saved.RankData[0].Score > 0);
             Assert.All(saved.RankData.Skip(1), row => Assert.Equal("---", row.GamerName));
 
-            string view = GameRunner.Run(PressStart + "wait 300\n" + LeaderBoards + "screen\n" + Back, fullVersion: true, storage: storage);
+            string view = GameRunner.Run(PressStart + "# mark\n" + LeaderBoards + "screen\n" + Back, fullVersion: true, storage: storage,
+                setup: game => WaitForLoad(game, "KJJ"));
 
             string screen = LastScreen(view);
             Assert.Contains("text \"" + saved.RankData[0].Score + "\" 420,148", screen);
@@ -69,7 +71,8 @@ namespace Abi_2.Tests
             WriteSaved(storage, seed);
 
             long total = 0;
-            GameRunner.Run(PressStart + PlayToNameEntry + EnterName, fullVersion: true, storage: storage,
+            GameRunner.Run(PressStart + "# mark\n" + PlayToNameEntry + EnterName, fullVersion: true, storage: storage,
+                setup: game => WaitForLoad(game, "P0"),
                 inspect: game => total = ((GameInfoService)game.Services.GetService(typeof(GameInfoService))).TotalScore);
 
             // The seeded table is made for the run's score; the stage's scoring decides it.
@@ -109,7 +112,18 @@ namespace Abi_2.Tests
             Assert.Equal("---", declined.SaveData.RankData[0].GamerName);
         }
 
-        static string SaveFile(string storage)
+        // The marked line holds the game until its load thread has read the saved table.
+        static void WaitForLoad(GameMain game, string firstName)
+        {
+            // The storage manager is made when the game initialises, after this setup.
+            StandIn.Input = new MarkedInput(StandIn.Input, () =>
+            {
+                StorageManager storage = (StorageManager)game.Services.GetService(typeof(StorageManager));
+                GameRunner.WaitFor(() => storage.SaveData.RankData[0].GamerName == firstName);
+            });
+        }
+
+                static string SaveFile(string storage)
         {
             return Path.Combine(storage, "Musicus2", "Musicus2.sav");
         }

@@ -1,7 +1,9 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using Abi_2.Player;
 using Abi_2.PlayGame;
+using Microsoft.Xna.Framework;
 using Xunit;
 using VisualizerType = Abi_2.Stage.Visualizer.VisualizerType;
 
@@ -10,8 +12,19 @@ namespace Abi_2.Tests
     public class VisualizerTests
     {
         const string PressStart = "wait 60\n1 Start\nwait 30\nbox 0\nwait 120\n";
-        // Full version title menu: Arcade, Multiplayer, Free Play...; Free copies the saved open stages.
-        const string FreePlay = "1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 A\nwait 400\n";
+        // Full version title menu: Arcade, Multiplayer, Free Play...; Free copies the saved open stages,
+        // so the mark first waits for the game's load thread to have read them.
+        const string FreePlay = "# mark\n1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 A\nwait 400\n";
+
+        static void WaitForOpenStages(GameMain game)
+        {
+            // The storage manager is made when the game initialises, after this setup.
+            StandIn.Input = new MarkedInput(StandIn.Input, () =>
+            {
+                StorageManager storage = (StorageManager)game.Services.GetService(typeof(StorageManager));
+                GameRunner.WaitFor(() => storage.SaveData.OpenStage[9]);
+            });
+        }
 
         // What each visualizer draws, by VisualizerType: TestVisualizer3 draws its sprite scene, the others their effects.
         static readonly string[][] Draws =
@@ -73,7 +86,7 @@ namespace Abi_2.Tests
         public void StageDrawsTheVisualizerItNames(int stage, VisualizerType type)
         {
             string output = GameRunner.Run(PressStart + FreePlay + PlayStage(stage) + "wait 300\nscreen\n",
-                fullVersion: true, storage: AllStagesOpen());
+                fullVersion: true, storage: AllStagesOpen(), setup: WaitForOpenStages);
 
             Assert.Contains("scene: PlayGameScene", output);
             AssertShows(Screens(output).Last(), (int)type);
@@ -86,7 +99,7 @@ namespace Abi_2.Tests
             const string again = "1 Start\nwait 60\n1 DPadDown\nwait 10\n1 DPadDown\nwait 10\n1 A\nwait 400\n1 A\nwait 300\nscreen\n";
             GameInfoService info = null;
             string output = GameRunner.Run(PressStart + FreePlay + PlayStage(8) + "wait 300\nscreen\n" + again + again + again,
-                fullVersion: true, storage: AllStagesOpen(),
+                fullVersion: true, storage: AllStagesOpen(), setup: WaitForOpenStages,
                 inspect: game => info = game.Services.GetService(typeof(GameInfoService)) as GameInfoService);
 
             VisualizerType[] played = info.PlayedVisualizerType;
