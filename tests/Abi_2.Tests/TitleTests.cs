@@ -30,13 +30,20 @@ namespace Abi_2.Tests
             Assert.Contains("scene: RankingScene", output);
         }
 
+        // Unpaid, the store leaves the player out: the title is back at press start, and entering
+        // again opens the trial menu, whose Arcade reaches stage select.
         [Fact]
         public void TrialUnlockOpensTheStoreAndTheGameStaysATrial()
         {
-            string output = GameRunner.Run(PressStart + "1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 A\nwait 60\n");
+            string output = GameRunner.Run(PressStart + "1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 A\nwait 60\n"
+                + "screen\n1 Start\nwait 60\nscreen\n1 A\nwait 120\n");
 
-            Assert.Contains("guide: marketplace", output);
-            Assert.DoesNotContain("scene: StageSelectScene", output);
+            string[] parts = output.Split("screen:\n");
+            Assert.Contains("guide: marketplace 1", parts[0]);
+            Assert.DoesNotContain("scene: StageSelectScene", parts[0]);
+            Assert.Contains("text \"Press START or A\"", parts[1]);
+            Assert.Contains("text \"Unlock Full Game\"", parts[2]);
+            Assert.Contains("scene: StageSelectScene", parts[2]);
         }
     }
 }
