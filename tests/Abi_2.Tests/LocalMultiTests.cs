@@ -80,6 +80,24 @@ namespace Abi_2.Tests
             Assert.Equal(StageRankType.B, info.StageRank[0]);
         }
 
+        // Trial: Multiplayer offers Local Play; stage select opens only the stages flagged for
+        // the trial's multiplayer (the fourth gives the refusal sound), and both players play.
+        [Fact]
+        public void TrialLocalPlayOpensOnlyTheTrialStages()
+        {
+            PlayerInfo[] players = null;
+            string output = GameRunner.Run(ToControllerSelect + "2 A\nwait 180\n" +
+                "1 DPadRight\nwait 40\n1 DPadRight\nwait 40\n1 DPadRight\nwait 150\n1 A\nwait 60\n" +
+                "1 DPadLeft\nwait 150\n1 A\nwait 800\nscreen\n",
+                inspect: game => players = ((PlayerManager)game.Services.GetService(typeof(PlayerManager))).PlayerInfo);
+
+            Assert.Equal(new[] { "TitleScene", "ControllerSelectScene", "StageSelectScene", "PlayGameScene" }, Scenes(output));
+            Assert.Equal(PlayerIndex.Two, players[1].Index);
+            Assert.Contains("audio: SE_05_Buzzer", output);
+            Assert.Contains("audio: Song03_Main", output);
+            Assert.Equal(4, Regex.Matches(Screens(output)[0], "^sprite image/interface", RegexOptions.Multiline).Count);
+        }
+
         [Fact]
         public void ControllerSelectLeavesOnlyThroughPlayerOne()
         {

@@ -241,6 +241,7 @@ namespace Abi_2.Title
 
 			//マルチプレイヤーメニュー
 			((UIButtonNodeAdapter)this.MultiPlayerScene.Adapters["LocalGame"]).PushEvent += new UIButtonCallBack(LocalGame_PushEvent);
+			((UIButtonNodeAdapter)this.MultiPlayerTrialScene.Adapters["LocalGame"]).PushEvent += new UIButtonCallBack(LocalGame_PushEvent);
 			((UIButtonNodeAdapter)this.MultiPlayerScene.Adapters["XboxLive"]).PushEvent += new UIButtonCallBack(OnlyDecideSE_PushEvent);
 
 			((UIButtonNodeAdapter)this.XboxLiveScene.Adapters["QuickMatch"]).PushEvent	+= new UIButtonCallBack(XboxLiveQuickMatch_PushEvent);
