@@ -9,8 +9,8 @@ namespace Abi_2.Tests
         // Press start, answer the sign-in box, pick Help (fourth in the trial menu), wait out the fades.
         const string OpenHelp = "wait 60\n1 Start\nwait 30\nbox 0\nwait 60\n"
             + "1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 A\nwait 120\nscreen\n";
-        // A on the focused button (Next when a page opens); the page is redrawn 650 ms after the press.
-        const string Press = "1 A\nwait 45\nscreen\n";
+        // A on the focused button (Next when a page opens); the new page is drawn on the next frame.
+        const string Press = "1 A\nwait 1\nscreen\n";
         const string PressBack = "1 DPadLeft\nwait 2\n" + Press;
 
         static readonly string[] Captions = { "Controls", "Catching Panels", "Rules", "Chains", "Online Play" };
@@ -28,7 +28,7 @@ namespace Abi_2.Tests
         public void TrialHelpPagesGoForwardAndBackAndBackOnTheFirstPageReturnsToTheTitle()
         {
             string output = GameRunner.Run(OpenHelp + Press + Press + Press + Press
-                + PressBack + PressBack + PressBack + PressBack + PressBack + "wait 60\n");
+                + PressBack + PressBack + PressBack + PressBack + PressBack + "wait 120\n");
 
             Assert.Contains("scene: HelpScene", output);
             Assert.Equal(new[] { "Controls", "Catching Panels", "Rules", "Chains", "Online Play",
@@ -41,7 +41,7 @@ namespace Abi_2.Tests
         [Fact]
         public void NextOnTheLastHelpPageReturnsToTheTitle()
         {
-            string output = GameRunner.Run(OpenHelp + Press + Press + Press + Press + Press + "wait 60\nscreen\n");
+            string output = GameRunner.Run(OpenHelp + Press + Press + Press + Press + Press + "wait 120\nscreen\n");
 
             Assert.Equal(new[] { "Controls", "Catching Panels", "Rules", "Chains", "Online Play", "Online Play", "" },
                 HelpScreens(output));

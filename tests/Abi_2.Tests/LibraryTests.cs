@@ -49,6 +49,11 @@ namespace Abi_2.Tests
             Assert.True(timer.CheckEnable());
             Assert.False(timer.Tick(Frame(60)));
 
+            // Stop only halts Tick; the timer stays enabled until Clear.
+            timer.Stop();
+            Assert.False(timer.Tick(Frame(60)));
+            Assert.True(timer.CheckEnable());
+
             timer.Clear();
             Assert.False(timer.CheckEnable());
             Assert.Equal(0f, timer.NowTime);

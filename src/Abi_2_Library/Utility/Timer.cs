@@ -7,6 +7,7 @@ namespace Abi_2_Library.Utility
     {
         float now;
         bool running;
+        bool enabled;
 
         public Timer() : this(0f) { }
 
@@ -26,14 +27,20 @@ namespace Abi_2_Library.Utility
         /// <summary>How far the timer has run past its end, ms (0 before it).</summary>
         public float OverEndTime { get { return now > EndTime ? now - EndTime : 0f; } }
 
-        public void Start() { running = true; }
+        public void Start()
+        {
+            running = true;
+            enabled = true;
+        }
 
+        /// <summary>Halts Tick; the timer stays enabled until Clear.</summary>
         public void Stop() { running = false; }
 
-        /// <summary>Stops the timer and puts it back to 0.</summary>
+        /// <summary>Stops and disables the timer and puts it back to 0.</summary>
         public void Clear()
         {
             running = false;
+            enabled = false;
             now = 0f;
         }
 
@@ -62,8 +69,8 @@ namespace Abi_2_Library.Utility
             return now >= EndTime;
         }
 
-        /// <summary>True while the timer runs.</summary>
-        public bool CheckEnable() { return running; }
+        /// <summary>True from Start until Clear.</summary>
+        public bool CheckEnable() { return enabled; }
 
         /// <summary>True once the timer has reached its end.</summary>
         public bool CheckTicked() { return now >= EndTime; }
