@@ -18,12 +18,12 @@ namespace Abi_2.Tests
         // Main menu: down three times to LeaderBoards.
         const string LeaderBoards = "1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 A\nwait 120\n";
 
-        // Arcade, the first stage on Easy. The left cursor goes to (600, 410) and LT held there
-        // catches a red group that, let go, scores on its panel. After the song the result (rank D),
-        // A to the game-over scene, Quit to the ranking's name entry.
+        // Arcade, the first stage on Normal. The left cursor goes onto the second block (blue and
+        // red, one 2x2 square) and LT catches it; let go, it scores on the blue panel: 750 and
+        // Max SS 1 (300), 1050 in all, a D. After the song the result, A to the game-over scene,
+        // Quit to the ranking's name entry.
         const string PlayToNameEntry =
-            "1 A\nwait 300\n1 DPadUp\nwait 10\n1 DPadUp\nwait 10\n1 A\nwait 450\n" +
-            "1 LS:1,0 x80\n1 LS:0,-1 x7\n1 LT x500\nwait 1900\n" +
+            "1 A\nwait 300\n1 A\nwait 916\n1 LS:1,-0.25 x58\n1 LT x10\nwait 1953\n" +
             "1 A\nwait 300\n1 DPadDown\nwait 10\n1 A\nwait 120\n";
 
         // A adds K; Right, A adds L; B deletes it; Left twice to J; A, A fill the three letters and
@@ -44,11 +44,13 @@ namespace Abi_2.Tests
             Assert.Contains("scene: GameOverScene\n", output);
             Assert.Contains("scene: RankingScene\n", output);
             Assert.Contains("text \"KJJ\" 980,148", LastScreen(output));
+            Assert.Contains("text \"1\" 760,148", LastScreen(output));
             Assert.Equal("scene: TitleScene", Scenes(output).Last());
 
             SaveData saved = ReadSaved(storage, "KJJ");
             Assert.Equal("KJJ", saved.RankData[0].GamerName);
-            Assert.True(saved.RankData[0].Score > 0);
+            Assert.Equal(1050, saved.RankData[0].Score);
+            Assert.Equal(1, saved.RankData[0].MaxSS);
             Assert.All(saved.RankData.Skip(1), row => Assert.Equal("---", row.GamerName));
 
             string view = GameRunner.Run(PressStart + "# mark\n" + LeaderBoards + "screen\n" + Back, fullVersion: true, storage: storage,
@@ -64,7 +66,7 @@ namespace Abi_2.Tests
         public void NewScoreTakesItsPlaceAfterEqualScoresAndTheOldTenthDrops()
         {
             string storage = GameRunner.NewStorage();
-            long[] scores = { 9000, 8000, 7000, 6000, 5000, 4000, 3000, 200, 150, 100 };
+            long[] scores = { 9000, 8000, 7000, 6000, 5000, 4000, 3000, 1050, 150, 100 };
             SaveData seed = new SaveData();
             for (int i = 0; i < 10; i++)
                 seed.RankData[i] = new ScoreData { Score = scores[i], MaxSS = i, GamerName = "P" + i };
@@ -76,9 +78,9 @@ namespace Abi_2.Tests
                 inspect: game => total = ((GameInfoService)game.Services.GetService(typeof(GameInfoService))).TotalScore);
 
             // The seeded table is made for the run's score; the stage's scoring decides it.
-            Assert.Equal(200, total);
+            Assert.Equal(1050, total);
             SaveData saved = ReadSaved(storage, "KJJ");
-            Assert.Equal(new long[] { 9000, 8000, 7000, 6000, 5000, 4000, 3000, 200, 200, 150 }, saved.RankData.Select(r => r.Score));
+            Assert.Equal(new long[] { 9000, 8000, 7000, 6000, 5000, 4000, 3000, 1050, 1050, 150 }, saved.RankData.Select(r => r.Score));
             Assert.Equal(new[] { "P0", "P1", "P2", "P3", "P4", "P5", "P6", "P7", "KJJ", "P8" }, saved.RankData.Select(r => r.GamerName));
         }
 

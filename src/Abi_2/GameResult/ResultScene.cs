@@ -458,6 +458,7 @@ namespace Abi_2.GameResult {
 					TotalScore += total;
 					GameInfo.TotalScore += TotalScore;
 					Math.Min(GameInfo.TotalScore, 9999999999L);
+					GameInfo.MaxSS += srclist[i].Max_SSCount;
 				}
 
 			}
