@@ -1,4 +1,4 @@
-// Stand-in for XNA 3.1 Game: runs the frame loop over the input script (see DESIGN.md) with fixed 1/60 s steps.
+// Stand-in for XNA 3.1 Game: runs the frame loop over the input script (see the README) with fixed 1/60 s steps.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -8,7 +8,7 @@ namespace Microsoft.Xna.Framework
     {
         static readonly object writeLock = new object();
 
-        /// <summary>The input script (see DESIGN.md); standard input unless a test sets it.</summary>
+        /// <summary>The input script (see the README); standard input unless a test sets it.</summary>
         public static TextReader Input { get; set; } = Console.In;
 
         /// <summary>Where every output line goes; standard output unless a test sets it.</summary>

@@ -1,4 +1,4 @@
-// Stand-in plumbing (no XNA counterpart): reads the input script of DESIGN.md, one frame's worth of lines at a time.
+// Stand-in plumbing (no XNA counterpart): reads the input script that the README describes, one frame's worth of lines at a time.
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
