@@ -1,6 +1,8 @@
-// A panel of the credit stage's chart: its place along the field, its angle around it and its colour.
 namespace Abi_2_Library.Credit
 {
+    /// <summary>
+    /// A panel of the credit stage's chart: its place along the field, its angle around it and its colour.
+    /// </summary>
     public class CreditSepDefinition
     {
         public float position;

@@ -1,4 +1,3 @@
-// The credit stage's colours: panel colours and the credit strings' backgrounds.
 namespace Abi_2_Library.Credit
 {
     /// <summary>Panel colours (Red..Yellow index four-slot tables) and, BACK_*, the text backgrounds of the credit strings.</summary>

@@ -1,9 +1,9 @@
-// The credit stage's shared table (content asset "Credit/CreditData"), read with XmlSerializer; same meaning as StageCommonData.
-// <CreditStageCommonData><MaxSep>200</MaxSep><StartOffset>3</StartOffset><PhrasetoTime><int>1000</int>...</PhrasetoTime>
-//   <MaxAddTime>...</MaxAddTime><TrackOffseTime>...</TrackOffseTime><EasyAutoTrack><boolean>true</boolean>...</EasyAutoTrack>
-//   <YellowSEPSE><ArrayOfString><string>SE_x</string>...</ArrayOfString></YellowSEPSE></CreditStageCommonData>
 namespace Abi_2_Library.Credit
 {
+    /// <summary>
+    /// The credit stage's shared table (content asset "Credit/CreditData"), read with XmlSerializer; same
+    /// meaning as StageCommonData.
+    /// </summary>
     public class CreditStageCommonData
     {
         public int MaxSep;

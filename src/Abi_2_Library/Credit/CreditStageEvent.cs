@@ -1,4 +1,3 @@
-// The timed events of the credit stage's chart: a tempo (field speed) change or a wire colour change.
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -10,6 +9,9 @@ namespace Abi_2_Library.Credit
         WireColor,
     }
 
+    /// <summary>
+    /// The timed events of the credit stage's chart: a tempo (field speed) change or a wire colour change.
+    /// </summary>
     [XmlInclude(typeof(CreditStageEvent_Tempo))]
     [XmlInclude(typeof(CreditStageEvent_WireColor))]
     public class CreditStageEvent

@@ -1,4 +1,3 @@
-// An animation clip: key frames (time in ms and the bone's local transform) per bone of a model.
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -7,6 +6,9 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Abi_2_Library.Graphics
 {
+    /// <summary>
+    /// An animation clip: key frames (time in ms and the bone's local transform) per bone of a model.
+    /// </summary>
     public class AnimationClip
     {
         [XmlAttribute]

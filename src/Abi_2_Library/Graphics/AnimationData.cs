@@ -1,18 +1,13 @@
-// The animations of a model, kept in the model's Tag: its clips by name (read with XmlSerializer).
-//
-// <AnimationData>
-//   <Clip Name="plate" Duration="1000">          Duration in ms (0: the time of the last key)
-//     <Bone Name="Bone01">                        a model bone by name (or Index="3")
-//       <Key Time="0"><Transform><M11>1</M11>...<M44>1</M44></Transform></Key>    the bone's local transform at Time ms
-//       <Key Time="500">...</Key>
-//     </Bone>
-//   </Clip>
-// </AnimationData>
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
 namespace Abi_2_Library.Graphics
 {
+    /// <summary>
+    /// The animations of a model, kept in the model's Tag: its clips by name (read with XmlSerializer).
+    /// A clip's Duration is in ms (0: the time of its last key); each of its bones, named or indexed,
+    /// has keys that give the bone's local transform at a time in ms.
+    /// </summary>
     public class AnimationData
     {
         Dictionary<string, AnimationClip> clips;

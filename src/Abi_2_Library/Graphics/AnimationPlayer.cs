@@ -1,10 +1,13 @@
-// Plays animation clips on a model: evaluates a clip at a time into the absolute transform of every bone.
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Abi_2_Library.Graphics
 {
+    /// <summary>
+    /// Plays animation clips on a model: evaluates a clip at a time into the absolute transform of every
+    /// bone.
+    /// </summary>
     public class AnimationPlayer
     {
         readonly Model model;

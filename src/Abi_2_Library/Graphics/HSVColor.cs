@@ -1,9 +1,11 @@
-// A colour given as hue, saturation and value (all 0 to 1) with alpha, turned into an RGBA Color.
 using System;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Abi_2_Library.Graphics
 {
+    /// <summary>
+    /// A colour given as hue, saturation and value (all 0 to 1) with alpha, turned into an RGBA Color.
+    /// </summary>
     public struct HSVColor
     {
         public float H;

@@ -1,9 +1,12 @@
-// A drawing surface: a render target (with its own depth buffer) that Begin makes the device's render target 0 and End puts back.
 using System;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Abi_2_Library.Graphics
 {
+    /// <summary>
+    /// A drawing surface: a render target (with its own depth buffer) that Begin makes the device's render
+    /// target 0 and End puts back.
+    /// </summary>
     public class RenderSurface : IDisposable
     {
         readonly GraphicsDevice device;

@@ -1,9 +1,12 @@
-// A cube drawing surface: Begin(face) makes one face the device's render target 0, End puts the previous one back; GetTexture gives the cube.
 using System;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Abi_2_Library.Graphics
 {
+    /// <summary>
+    /// A cube drawing surface: Begin(face) makes one face the device's render target 0, End puts the
+    /// previous one back; GetTexture gives the cube.
+    /// </summary>
     public class RenderSurfaceCube : IDisposable
     {
         readonly GraphicsDevice device;

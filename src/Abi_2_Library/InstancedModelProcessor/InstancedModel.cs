@@ -1,8 +1,3 @@
-// A model drawn many times in one call (content asset, read with XmlSerializer): its parts, each with its effect and the most instances a call draws.
-//
-// <InstancedModel>
-//   <Part Effect="Visualizer/Gear/Fx/InstancedModel" MaxInstances="60" VertexCount="24" PrimitiveCount="12" />
-// </InstancedModel>
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -12,6 +7,10 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Abi_2_Library.InstancedModelProcessor
 {
+    /// <summary>
+    /// A model drawn many times in one call (content asset, read with XmlSerializer): its parts, each
+    /// with its effect and the most instances a call draws.
+    /// </summary>
     public class InstancedModel : IContentLoaded
     {
         [XmlElement("Part")]

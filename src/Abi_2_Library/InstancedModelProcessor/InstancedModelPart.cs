@@ -1,4 +1,3 @@
-// A part of an instanced model: its effect, its geometry's size and the most instances one Draw call takes.
 using System;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
@@ -6,6 +5,10 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Abi_2_Library.InstancedModelProcessor
 {
+    /// <summary>
+    /// A part of an instanced model: its effect, its geometry's size and the most instances one Draw call
+    /// takes.
+    /// </summary>
     public class InstancedModelPart
     {
         GraphicsDevice device;

@@ -1,4 +1,3 @@
-// The game's media player: plays a song of the song list as its track cues through the Hound audio manager, keeps its position, state and track volumes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,6 +7,10 @@ using Hound.Audio;
 
 namespace Abi_2_Library.Media
 {
+    /// <summary>
+    /// The game's media player: plays a song of the song list as its track cues through the Hound audio
+    /// manager, keeps its position, state and track volumes.
+    /// </summary>
     public class MediaPlayer : GameComponent
     {
         /// <summary>Content asset of the song list (see SongList).</summary>

@@ -1,6 +1,8 @@
-// The game's media player states (its own, like XNA's MediaState) and the song search orders.
 namespace Abi_2_Library.Media
 {
+    /// <summary>
+    /// The game's media player states (its own, like XNA's MediaState).
+    /// </summary>
     public enum MediaState
     {
         Stopped,

@@ -1,9 +1,11 @@
-// The songs MediaPlayer.FindSongs found, in the order asked for, looked up by name.
 using System.Collections;
 using System.Collections.Generic;
 
 namespace Abi_2_Library.Media
 {
+    /// <summary>
+    /// The songs MediaPlayer.FindSongs found, in the order asked for, looked up by name.
+    /// </summary>
     public class SongCollection : IEnumerable<ISong>
     {
         readonly List<ISong> songs;

@@ -1,18 +1,13 @@
-// The game's song list (content asset "Audio/SongList"): each song's name, length and the cues of its tracks.
-//
-// <SongList>
-//   <Song Name="Song01" Length="120000">          Length in milliseconds
-//     <Track>Song01_Main</Track>                  track 0: the main part
-//     <Track>Song01_Track1</Track>                tracks 1-4: the instrument parts
-//     ...
-//   </Song>
-// </SongList>
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
 namespace Abi_2_Library.Media
 {
+    /// <summary>
+    /// The game's song list (content asset "Audio/SongList"): each song's name, length and the cues of its
+    /// tracks.
+    /// </summary>
     public class SongList
     {
         [XmlElement("Song")]

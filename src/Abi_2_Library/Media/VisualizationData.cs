@@ -1,8 +1,11 @@
-// The spectrum and waveform of what the media player plays (the game's own, shaped like XNA's VisualizationData).
 using System.Collections.ObjectModel;
 
 namespace Abi_2_Library.Media
 {
+    /// <summary>
+    /// The spectrum and waveform of what the media player plays (the game's own, shaped like XNA's
+    /// VisualizationData).
+    /// </summary>
     public class VisualizationData
     {
         public const int Size = 256;

@@ -1,10 +1,13 @@
-// Controller select's layout, colours and sounds (content asset "ControllerSelect/Param/Parameters"), read with XmlSerializer.
-// Src: a source rectangle in the controller select texture; Dst: where it is drawn.
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Abi_2_Library.Menu
 {
+    /// <summary>
+    /// Controller select's layout, colours and sounds (content asset "ControllerSelect/Param/Parameters"),
+    /// read with XmlSerializer. Src: a source rectangle in the controller select texture; Dst: where it is
+    /// drawn.
+    /// </summary>
     public class ControllerSelectParameters
     {
         // Cue names (bank set "Common").

@@ -1,11 +1,13 @@
-// Stage select's layout and sounds (content asset "StageSelect/Param/Parameters"), read with XmlSerializer.
-// Src: a source rectangle in the stage select texture; Dst: where it is drawn.
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Abi_2_Library.Menu
 {
+    /// <summary>
+    /// Stage select's layout and sounds (content asset "StageSelect/Param/Parameters"), read with
+    /// XmlSerializer. Src: a source rectangle in the stage select texture; Dst: where it is drawn.
+    /// </summary>
     public class StageSelectParameters
     {
         // Cue names (bank set "Common").

@@ -1,6 +1,9 @@
-// A score panel of the stage: its ring along the field, its quarter around it, its colour and its state.
 namespace Abi_2_Library.Stage
 {
+    /// <summary>
+    /// A score panel of the stage: its ring along the field, its quarter around it, its colour and its
+    /// state.
+    /// </summary>
     public class ScoreDefinition
     {
         /// <summary>Ring number along the field (depth = ring x RingInterval).</summary>

@@ -1,6 +1,8 @@
-// A panel of a stage's chart: its place along the field, its angle around it and its colour.
 namespace Abi_2_Library.Stage
 {
+    /// <summary>
+    /// A panel of a stage's chart: its place along the field, its angle around it and its colour.
+    /// </summary>
     public class SepDefinition
     {
         /// <summary>Distance along the field (ring = position / RingInterval).</summary>

@@ -1,6 +1,9 @@
-// The colours of a stage's panels (Red, Blue, Green, Yellow index the colour tables) and of the players.
 namespace Abi_2_Library.Stage
 {
+    /// <summary>
+    /// The colours of a stage's panels (Red, Blue, Green, Yellow index the colour tables) and of the
+    /// players.
+    /// </summary>
     public enum StageColorType
     {
         Red,

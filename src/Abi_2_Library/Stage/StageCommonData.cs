@@ -1,9 +1,10 @@
-// The table every stage shares (content asset "Stage/Stage_Data"), read with XmlSerializer.
-// Arrays are written as their element type's name, e.g. <PhrasetoTime><int>1000</int>...</PhrasetoTime>;
-// jagged ones nest, e.g. <StageIconTable><ArrayOfInt><int>1</int>...</ArrayOfInt>...</StageIconTable>,
-// <YellowSEPSE><ArrayOfString><string>SE_x</string>...</ArrayOfString>...</YellowSEPSE>.
 namespace Abi_2_Library.Stage
 {
+    /// <summary>
+    /// The table every stage shares (content asset "Stage/Stage_Data"), read with XmlSerializer. Arrays
+    /// are written as their element type's name (int, boolean, string), and jagged ones nest (ArrayOfInt,
+    /// ArrayOfString).
+    /// </summary>
     public class StageCommonData
     {
         public int MaxSep;

@@ -1,19 +1,9 @@
-// A stage's settings (content assets "Stage/<name>" and "Credit/CreditStage"), read with XmlSerializer.
-//
-// <StageData>
-//   <ID>1</ID>  <Title>Stage01_Title</Title>  <Profile>Stage01_Profile</Profile>
-//   <Jacket>jacket01</Jacket>  <QRCode>qr01</QRCode>  <TitleTex>title01</TitleTex>
-//   <SongName>Song01</SongName>  <WatchBgm>watch01</WatchBgm>  <PlacementData>Stage01_Chart</PlacementData>
-//   <Visualizer>TestVisualizer3</Visualizer>  <GameLevel>0</GameLevel>  <GameOverTrackCount>4</GameOverTrackCount>
-//   <UseController>true</UseController>  <OffMainPart>false</OffMainPart>
-//   <TrialSinglePlay>true</TrialSinglePlay>  <TrialMultiPlay>false</TrialMultiPlay>
-//   <FieldParameters>
-//     <RingInterval>0.5</RingInterval> <BoneInterval>3</BoneInterval> <LineSegment>20</LineSegment>
-//     <RingSegment>8</RingSegment> <LineSkipIntervar>1</LineSkipIntervar> <RingSkipInterval>1</RingSkipInterval>
-//   </FieldParameters>
-// </StageData>
 namespace Abi_2_Library.Stage
 {
+    /// <summary>
+    /// A stage's settings (content assets "Stage/" + its name, and "Credit/CreditStage"), read with
+    /// XmlSerializer.
+    /// </summary>
     public class StageData
     {
         /// <summary>1-based stage number (row of the common data's YellowSEPSE).</summary>

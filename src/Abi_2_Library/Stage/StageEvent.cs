@@ -1,4 +1,3 @@
-// The timed events of a stage's chart: a tempo (field speed) change or a wire colour change.
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -10,6 +9,9 @@ namespace Abi_2_Library.Stage
         WireColor,
     }
 
+    /// <summary>
+    /// The timed events of a stage's chart: a tempo (field speed) change or a wire colour change.
+    /// </summary>
     [XmlInclude(typeof(StageEvent_Tempo))]
     [XmlInclude(typeof(StageEvent_WireColor))]
     public class StageEvent

@@ -1,15 +1,12 @@
-// The stages that stage select offers (content asset "Stage/StageList"), by group, read with XmlSerializer.
-//
-// <StageList>
-//   <GroupList>
-//     <Group><Stage>Stage01</Stage><Stage>Stage02</Stage>...</Group>      each loads "Stage/<name>"
-//   </GroupList>
-// </StageList>
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
 namespace Abi_2_Library.Stage
 {
+    /// <summary>
+    /// The stages that stage select offers (content asset "Stage/StageList"), by group, read with
+    /// XmlSerializer; each stage name loads "Stage/" + that name.
+    /// </summary>
     public class StageList
     {
         public StageGroupList GroupList = new StageGroupList();

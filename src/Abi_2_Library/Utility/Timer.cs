@@ -1,8 +1,11 @@
-// A timer in milliseconds driven by game time: Tick advances it while it runs and tells when it has reached its end.
 using Microsoft.Xna.Framework;
 
 namespace Abi_2_Library.Utility
 {
+    /// <summary>
+    /// A timer in milliseconds driven by game time: Tick advances it while it runs and tells when it has
+    /// reached its end.
+    /// </summary>
     public class Timer
     {
         float now;

@@ -1,9 +1,11 @@
-// Averages over the spectrum or waveform of the media player's visualization data.
 using System;
 using System.Collections.Generic;
 
 namespace Abi_2_Library.Visualizer
 {
+    /// <summary>
+    /// Averages over the spectrum or waveform of the media player's visualization data.
+    /// </summary>
     public static class VisualizationDataAnalyzer
     {
         public static float Average(IList<float> values)

@@ -1,4 +1,3 @@
-// Base of the visualizers' debug consoles: debug modes switched with the "dm" command, and commands that set parameters, through the debug command host service.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -7,6 +6,10 @@ using Hound.Debug;
 
 namespace Abi_2_Library.Visualizer
 {
+    /// <summary>
+    /// Base of the visualizers' debug consoles: debug modes switched with the "dm" command, and commands
+    /// that set parameters, through the debug command host service.
+    /// </summary>
     public abstract class VisualizerDebugConsoleBase : IDisposable
     {
         /// <summary>Runs when its debug mode becomes the current one.</summary>

@@ -1,17 +1,12 @@
-// A visualizer's parameters (content asset "Visualizer/<name>/Param/VisualizerParam"): records looked up by group and argument, read with XmlSerializer.
-//
-// <VisualizerParam>
-//   <Params>
-//     <VisualizerParamRecord><group>def</group><argument>MGFLevel</argument><float_value>0.5</float_value></VisualizerParamRecord>
-//     <VisualizerParamRecord><group>def</group><argument>wirecol</argument>
-//       <color_value><R>255</R><G>255</G><B>255</B><A>255</A></color_value></VisualizerParamRecord>
-//   </Params>
-// </VisualizerParam>
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Abi_2_Library.Visualizer
 {
+    /// <summary>
+    /// A visualizer's parameters (content asset "Visualizer/" + name + "/Param/VisualizerParam"): records
+    /// looked up by group and argument, read with XmlSerializer.
+    /// </summary>
     public class VisualizerParam
     {
         public List<VisualizerParamRecord> Params = new List<VisualizerParamRecord>();

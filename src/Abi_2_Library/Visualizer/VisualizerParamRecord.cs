@@ -1,9 +1,12 @@
-// One visualizer parameter: its group and argument names and its value in each of the types it may be read as.
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Abi_2_Library.Visualizer
 {
+    /// <summary>
+    /// One visualizer parameter: its group and argument names and its value in each of the types it may be
+    /// read as.
+    /// </summary>
     public class VisualizerParamRecord
     {
         public string group;
