@@ -419,13 +419,13 @@ namespace Abi_2.Credit
                 this.vertexBuffer.Flip();
                 this.bonevertexBuffer.Flip();
 
-                this.vertexBuffer.SetData(InstanceBuffer);
+                int instanceoffset = this.vertexBuffer.SetData(InstanceBuffer);
                 // The returned offset is where the bone data was written; stream 1 must start
                 // there.
                 int offset = this.bonevertexBuffer.SetData(bonenode.BoneVertex);
 
                 GraphicsDevice.VertexDeclaration = SepVertexDeclaration;
-                GraphicsDevice.Vertices[0].SetSource(this.vertexBuffer.VertexBuffer, 0, this.vertexStride0);
+                GraphicsDevice.Vertices[0].SetSource(this.vertexBuffer.VertexBuffer, instanceoffset, this.vertexStride0);
                 GraphicsDevice.Vertices[1].SetSource(this.bonevertexBuffer.VertexBuffer, offset, this.vertexStride1);
 
                 // Two triangles per marker; primitivecount is reset so a second draw in the same
