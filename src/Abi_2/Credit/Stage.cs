@@ -111,7 +111,8 @@ namespace Abi_2.Credit
 						this.State = StageState.Pause;
 						MediaPlayer.Pause();
 					}
-					Cursor.IsPause = value;
+					if (Cursor != null)
+						Cursor.IsPause = value;
 				}
 				else if (State == StageState.Pause  && (value == false))
 				{
@@ -125,14 +126,16 @@ namespace Abi_2.Credit
 						StartPause = false;
 						this.State = StageState.StartWait;
 					}
-					Cursor.IsPause = value;
+					if (Cursor != null)
+						Cursor.IsPause = value;
 				}
 				else
 				{
 					// While StartPause is true, Update skips base.Update, so the state functions
 					// do not run and the stage stays in its wait until unpaused.
 					StartPause = value;
-					Cursor.IsPause = value;
+					if (Cursor != null)
+						Cursor.IsPause = value;
 				}
 			}
 		}
@@ -255,7 +258,7 @@ namespace Abi_2.Credit
 			Fieldbone.AddChild(sepnode);
 
 			// Cursor and playerlist are created only when UseController is set. Reset and IsPause
-			// call Cursor without a null check.
+			// check Cursor for null before using it.
 			if (StageData.UseController)
 			{
 				Cursor = new CursorController(Game, this);
@@ -406,7 +409,8 @@ namespace Abi_2.Credit
 				Fieldbone.Reset();
 				scorenode.Reset();
 				sepnode.Reset();
-				Cursor.Reset();
+				if (Cursor != null)
+					Cursor.Reset();
 
 				MainCamera.Position.Position = new Vector3(0, 0, StartPosOffset - cameradistance);
 				MainCamera.LookAt.Position = new Vector3(0, 0, StartPosOffset);
@@ -414,6 +418,10 @@ namespace Abi_2.Credit
 				trackvolume = new float[4];
 				trackpower = new int[4];
 				trackSilenceTime = new int[4];
+
+				eventcursor = 0;
+				FieldSpeed = 100;
+				IsGameClear = false;
 
 				StateManager.ChangeState(StageState.StartWait, StartWaitTime);
 				State = StageState.StartWait;
@@ -807,7 +815,7 @@ namespace Abi_2.Credit
 			playertime = (float)MediaPlayer.PlayPosition.TotalMilliseconds;
 
 			// Events must be sorted by Time. The loop applies every event due by the current play
-			// position and stops at the first future one. eventcursor never rewinds, including on
+			// position and stops at the first future one. eventcursor is rewound only by
 			// Reset.
 			while (EventList != null && EventList.EventList.Length > eventcursor)
 			{
