@@ -392,7 +392,7 @@ namespace Abi_2.Effects
 			CalcLightTransList.Clear();					// 頂点計算用のリスト初期化
 
 			// ビューボリューム算出
-			CalcPointsOfViewBolume( CalcLightTransList, Ctrans, MathHelper.ToRadians(30.0f), (float)backBuffer.Width / (float)backBuffer.Height, LightNear, LightFar );
+			CalcPointsOfViewBolume( CalcLightTransList, Ctrans, MathHelper.ToRadians(30.0f), (float)backBuffer.Width / (float)backBuffer.Height, CameraNear, CameraFar );
 
 			// LiSP射影行列
 			CalcLispMatrix( CalcLightTransList );
