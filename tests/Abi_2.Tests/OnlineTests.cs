@@ -107,6 +107,35 @@ namespace Abi_2.Tests
         }
 
         [Fact]
+        public void PartnerLeavingAfterTheScoresAreSyncedOpensTheResultThenTheTitle()
+        {
+            OtherMachine other = new OtherMachine();
+            var steps = new Dictionary<string, Func<bool>>
+            {
+                ["hosting"] = () => other.GameNetwork.State == NetworkStateType.Lobby,
+                ["accept"] = () => { other.AcceptInvite(); return true; },
+                // Both scores are sent: the partner's machine goes away while the play fades out.
+                ["scored"] = () =>
+                {
+                    if (!other.Log.Exists(line => line.StartsWith("SyncScore")))
+                        return false;
+                    other.Session.Dispose();
+                    return true;
+                },
+            };
+            string script = ToOnlineMenu
+                + "1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 A\nuntil hosting\nwait 60\n"
+                + "1 A\nwait 30\nuntil accept\nwait 120\n1 A\nwait 200\n1 DPadRight\nwait 120\n1 A\n"
+                + "wait 2500\nuntil scored\nwait 600\n";
+            string output = Run(script, true, other, steps);
+
+            // The result opens without avatars, then tells of the lost partner and goes to the title.
+            string scenes = string.Join(",", Regex.Matches(output, "scene: (\\w+)").Select(m => m.Groups[1].Value));
+            Assert.EndsWith("PlayGameScene,ResultScene,TitleScene", scenes);
+            Assert.Contains("scene: ResultScene\nguide: message \"Error\" \"The connection to the other player was lost.", output);
+        }
+
+        [Fact]
         public void QuickMatchClientFollowsTheHostsStageAndGoesBackToTheTitleWhenThePartnerIsLost()
         {
             OtherMachine other = new OtherMachine();

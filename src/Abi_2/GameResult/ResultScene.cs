@@ -355,6 +355,9 @@ namespace Abi_2.GameResult {
 					Client = new AvatarComponent(Game, param);
 				}
 			}
+			if (HostA == null || Client == null) {
+				return;
+			}
 			HostA.Renderer.Projection = projection;
 			HostA.Renderer.View = view;
 
@@ -633,6 +636,10 @@ namespace Abi_2.GameResult {
 		}
 
 		private void SetAvatarWinLoseAnim() {
+			// InitAvatar makes no avatars when the partner has already left the session.
+			if (AvatarList[0] == null) {
+				return;
+			}
 			if (ScoreList[0].TotalScore > ScoreList[1].TotalScore) {
 				AvatarList[0].ChangeAnimation(
 					 AvatarAnimationPreset.Celebrate);
