@@ -163,7 +163,7 @@ namespace Abi_2.Player
 			int checkpadidx = 0;
 			// A seat needs sign-in when it requires a gamertag but has none, or when its pad is
 			// disconnected.
-			for (PlayerIndex i = PlayerIndex.One; i < PlayerIndex.Four; i++ )
+			for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++ )
 			{
 				if (playerlist[(int)i] != null)
 				{
