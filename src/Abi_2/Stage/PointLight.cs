@@ -68,7 +68,7 @@ namespace Abi_2.Stage
                     }
                     else
                     {
-                        diffuseColorParam.SetValue(Vector3.Zero);
+                        diffuseColorParam.SetValue(Vector4.Zero);
                     }
                 }
             }
@@ -81,14 +81,14 @@ namespace Abi_2.Stage
         }
 
         /// <summary>
-        /// Copies the state and colour and pushes the cached colour even if the light is disabled.
+        /// Copies the state and colour; the colour reaches the shader only when the light is enabled.
         /// The position is not copied.
         /// </summary>
         public void Copy(PointLight from)
         {
             enabled = from.enabled;
             cachedDiffuseColor = from.cachedDiffuseColor;
-            diffuseColorParam.SetValue(cachedDiffuseColor);
+            diffuseColorParam.SetValue(enabled ? cachedDiffuseColor : Vector4.Zero);
         }
 
     }
