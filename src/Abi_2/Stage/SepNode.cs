@@ -418,13 +418,13 @@ namespace Abi_2.Stage
                 //エレメントを回避
                 vertexBuffer.Flip();
                 bonevertexBuffer.Flip();
-                this.vertexBuffer.SetData<VERTEXBUFFER0>(InstanceBuffer);
+                int offset0 = this.vertexBuffer.SetData<VERTEXBUFFER0>(InstanceBuffer);
                 // The returned offset points at the bone data just written and must be passed to
                 // stream 1 below.
                 int offset = bonevertexBuffer.SetData<FieldBoneNode.VERTEXBUFFER1>(bonenode.BoneVertex);
 
                 GraphicsDevice.VertexDeclaration = this.SepVertexDeclaration;
-                GraphicsDevice.Vertices[0].SetSource(this.vertexBuffer.VertexBuffer,0, this.vertexStride0);
+                GraphicsDevice.Vertices[0].SetSource(this.vertexBuffer.VertexBuffer,offset0, this.vertexStride0);
                 GraphicsDevice.Vertices[1].SetSource(this.bonevertexBuffer.VertexBuffer,offset, this.vertexStride1);
 				// Two triangles per panel instance.
 				GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, this.primitivecount * 2);
