@@ -113,7 +113,7 @@ namespace Abi_2.Stage
 						this.State = StageState.Pause;
 						MediaPlayer.Pause();
 					}
-					Cursor.IsPause = value;
+					if (Cursor != null) Cursor.IsPause = value;
 				}
 				else if (this.State == StageState.Pause && value == false)
 				{
@@ -128,12 +128,12 @@ namespace Abi_2.Stage
 						State = StageState.StartWait;
 					}
 
-					Cursor.IsPause = value;
+					if (Cursor != null) Cursor.IsPause = value;
 				}
 				else
 				{
 					StartPause = value;
-					Cursor.IsPause = value;
+					if (Cursor != null) Cursor.IsPause = value;
 				}
 
 			}
@@ -465,7 +465,7 @@ namespace Abi_2.Stage
 			visualizer.DrawOrder = 0;
 			SceneGraph.DrawOrder = 1;
 			this.SpriteEffectManager.DrawOrder = 2;
-			Cursor.DrawOrder = 3;
+			if (Cursor != null) Cursor.DrawOrder = 3;
 			SpriteManager.DrawOrder = 4;
 
 			if (GameInfoService.GameMode == PlayGame.GameMode.Multi)
@@ -541,7 +541,7 @@ namespace Abi_2.Stage
 				Fieldbone.Reset();
 				scorenode.Reset();
 				sepnode.Reset();
-				Cursor.Reset();
+				if (Cursor != null) Cursor.Reset();
 				if (netGauge != null)
 				{
 					netGauge.Visible = true;
@@ -576,6 +576,7 @@ namespace Abi_2.Stage
 				State = StageState.StartWait;
 
 				isStart = false;
+				eventcursor = 0;
 
 				return true;
 			}
@@ -898,7 +899,7 @@ namespace Abi_2.Stage
 									// plus everything still stacked, so it always equals the sum
 									// of that player's unspent contributions.
 									playerlist[i].TrackPower[j] = 0;
-									if (ActivePlayerTrack[j].Player == playerlist[i])
+									if (ActivePlayerTrack[j].Player == playerlist[i] && ActivePlayerTrack[j].Time > 0)
 									{
 										playerlist[i].TrackPower[j] += ActivePlayerTrack[j].Time;
 									}
@@ -1406,8 +1407,8 @@ namespace Abi_2.Stage
 		{
 			float time = (float)MediaPlayer.PlayPosition.TotalMilliseconds;
 
-			// Events must be sorted by time. The cursor only advances and is not rewound by Reset,
-			// so events already applied stay applied after a restart.
+			// Events must be sorted by time. The cursor only advances and is rewound by Reset,
+			// so events replay after a restart.
 			while (this.EventList != null && EventList.EventList.Length > eventcursor)
 			{
 				StageEvent evt = EventList.EventList[eventcursor];
