@@ -147,6 +147,7 @@ namespace Abi_2.Stage
                                 this.gamescene.Reset();
                                 this.isready = false;
                                 this.sendready = false;
+                                this.isend = this.sendend = this.issyncscore = this.sendscore = false;
                                 break;
                             case GamePacketType.NewGame:
                                 this.gamescene.ReturnSelect();
@@ -244,6 +245,7 @@ namespace Abi_2.Stage
             writer.Write((byte)GamePacketType.SetReset);
             this.isready = false;
             this.sendready = false;
+            this.isend = this.sendend = this.issyncscore = this.sendscore = false;
         }
 
         public void SendQuit()
