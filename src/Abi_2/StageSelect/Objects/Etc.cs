@@ -139,11 +139,12 @@ namespace Abi_2.StageSelect.Objects
         public void DrawReturnTitle(Vector2 pos)
         {
             // pos is the bottom-right corner of the text. The 40x40 icon (cell 2 on the sheet)
-            // sits 40 pixels to its left, centred on the text line. This must be called between
-            // the owner's Begin and End, because it uses this overlay's sprite batch without
-            // starting it.
+            // sits 40 pixels to its left, centred on the text line. It begins and ends this
+            // overlay's own sprite batch around the two draws.
+            spriteBatch.Begin();
             SpriteBatchEx.DrawString(spriteBatch, font, returnStr, pos - returnStrSize, Color.White);
             spriteBatch.Draw(uiTex, pos - returnStrSize + new Vector2(-40.0f, returnStrSize.Y / 2.0f - 20.0f), new Rectangle(2 * 40, 0 * 40, 40, 40), Color.White);
+            spriteBatch.End();
         }
     }
 }
