@@ -532,7 +532,7 @@ namespace Abi_2.StageSelect.Objects
             // on the first pass), so a newline at index 0 is not counted. An empty profile counts
             // as one line.
             do {
-                count = stageInfo.Profile.IndexOf("\n", count + 1);
+                count = stageInfo.Profile.IndexOf("\n", Math.Min(count + 1, stageInfo.Profile.Length));
                 profileLineNum++;
             } while (count >= 0);
         }
