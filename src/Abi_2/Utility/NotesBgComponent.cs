@@ -190,6 +190,7 @@ namespace Abi_2.Utility
             farNotesManager.InvEnable = false;
             farNotesManager.AppearTime = 100f;
             farNotesManager.Alpha = 1f;
+            rsHightMap = new RenderSurface[2];
             for (int i = 0; i < rsHightMap.Length; i++)
             {
                 rsHightMap[i] = new RenderSurface(GraphicsDevice, 
