@@ -93,6 +93,8 @@ namespace Abi_2.Visualizer.Bone.Objects
 		/// </summary>
 		private void CreateFillRectPrim()
 		{
+			if (fillRectPrim != null) { fillRectPrim.Dispose(); }
+			if (frpMap != null) { frpMap.Dispose(); }
 			fillRectPrim = new FillRectPrimitive(game, 1);
 			SetFillRectPrimVertexData();
 
