@@ -103,12 +103,13 @@ namespace Abi_2.Visualizer.Bone.Objects
 			// zero normal in GridParam would give NaN positions.
 			Vector3 normal1 = Vector3.Normalize(visualizerParam.GridParam.Normal1);
 			Vector3 normal2 = Vector3.Normalize(visualizerParam.GridParam.Normal2);
+			VertexPositionColorTexture[] vertices = prim.VertexData;
 
 			// The corner is fixed at (-1, -0.25). The other three corners are built from that
 			// corner, so vertex 3 lands at corner + normal1*Length1 + normal2*Length2.
 			vertices[0] = new VertexPositionColorTexture(new Vector3(-1.0f, -0.25f, 0.0f), new Color(1.0f, 1.0f, 1.0f, 0.500f), new Vector2(0.6250f, 0.0f) + ofsLeftDownUV);
-			// These writes go to the field array, not to prim.VertexData as in the upper-left
-			// case. prim.SetData therefore sends whatever that buffer already holds.
+			// These writes go to prim.VertexData as in the upper-left case, and prim.SetData
+			// then sends them.
 			vertices[1] = new VertexPositionColorTexture(vertices[0].Position + normal2 * visualizerParam.GridParam.Length2, new Color(1.0f, 1.0f, 1.0f, 0.000f), new Vector2(0.8276367f, 0.0f) + ofsLeftDownUV);
 			vertices[2] = new VertexPositionColorTexture(vertices[0].Position + normal1 * visualizerParam.GridParam.Length1, new Color(1.0f, 1.0f, 1.0f, 0.125f), new Vector2(0.6250f, 0.20263672f) + ofsLeftDownUV);
 			vertices[3] = new VertexPositionColorTexture(vertices[2].Position + normal2 * visualizerParam.GridParam.Length2, new Color(1.0f, 1.0f, 1.0f, 0.000f), new Vector2(0.8276367f, 0.20263672f) + ofsLeftDownUV);
