@@ -51,12 +51,12 @@ namespace Abi_2.Visualizer.Gear.Objects
 
         public void Paint( Rectangle rect, Color color )
         {
-            // Each edge is clamped into the texture, so rectangles partly or wholly off the canvas
-            // never index outside the buffer.
-            int x1 = Math.Max(0, Math.Min(Width - 1, rect.X));
-            int x2 = Math.Max(0, Math.Min(Width - 1, rect.X + rect.Width - 1));
-            int y1 = Math.Max(0, Math.Min(Height - 1, rect.Y));
-            int y2 = Math.Max(0, Math.Min(Height - 1, rect.Y + rect.Height - 1));
+            // Each edge is clamped on its own side of the texture, so rectangles partly or wholly
+            // off the canvas never index outside the buffer.
+            int x1 = Math.Max(0, rect.X);
+            int x2 = Math.Min(Width - 1, rect.X + rect.Width - 1);
+            int y1 = Math.Max(0, rect.Y);
+            int y2 = Math.Min(Height - 1, rect.Y + rect.Height - 1);
 
             // A rectangle with zero or negative width or height makes x2 < x1 or y2 < y1, and
             // nothing is painted.
