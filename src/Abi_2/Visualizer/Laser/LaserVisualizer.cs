@@ -304,8 +304,8 @@ namespace Abi_2.Visualizer.Laser
             // Clamped to plus or minus 0.1 per frame before it moves the camera.
             movSpeed.X = Math.Min(0.1f, Math.Max(-0.1f, movSpeed.X));
             movSpeed.Y = Math.Min(0.1f, Math.Max(-0.1f, movSpeed.Y));
-            movSpeed.X -= -Math.Sign(movSpeed.X) * 0.001f;
-            movSpeed.Y -= -Math.Sign(movSpeed.Y) * 0.001f;
+            movSpeed.X -= Math.Sign(movSpeed.X) * 0.001f;
+            movSpeed.Y -= Math.Sign(movSpeed.Y) * 0.001f;
             cameraPos += movSpeed;
 
             float oldUpRotSpeed = upRotSpeed;
@@ -316,7 +316,7 @@ namespace Abi_2.Visualizer.Laser
             // Clamped to plus or minus 0.001 rad per frame. If the sign flips from one frame to
             // the next, the speed resets to zero, so the roll stops before it reverses.
             upRotSpeed = Math.Min(0.001f, Math.Max(-0.001f, upRotSpeed));
-            upRotSpeed -= -Math.Sign(upRotSpeed) * 0.00001f;
+            upRotSpeed -= Math.Sign(upRotSpeed) * 0.00001f;
             if ((oldUpRotSpeed != 0.0f) && Math.Sign(oldUpRotSpeed) != Math.Sign(upRotSpeed))
             {
                 upRotSpeed = 0.0f;
