@@ -273,7 +273,8 @@ namespace Abi_2.Visualizer.MirrorBall.Objects
             else
                 this.rotRadV = Math.Max(2 * MathHelper.Pi - MathHelper.Pi / 4, this.rotRadV);
 
-            this.world = Matrix.CreateTranslation(this.BasePosition);
+            this.world = Matrix.CreateRotationX(this.rotRadV) * Matrix.CreateRotationY(this.rotRadH)
+                * Matrix.CreateTranslation(this.BasePosition);
 
             for (int h = 0; h < SolarHeightCount; h++)
             {
