@@ -135,10 +135,10 @@ namespace Abi_2.Visualizer
                 // 正の値が入ってたら
                 if (visualizationdata.Samples[i] > 0)
                 {
-                    // Positive bars start a quarter of the sample's height above the 75% line but
-                    // are drawn at its full height, so they run on below that line.
+                    // Positive bars start the sample's full height above the 75% line and are
+                    // drawn at that same height, so they end on that line.
                     y = (int)((viewport.Height * 0.75f) -
-                    ((visualizationdata.Samples[i] * viewport.Height) / 4));
+                    ((visualizationdata.Samples[i] * viewport.Height)));
 
                     height = (int)((visualizationdata.Samples[i] * viewport.Height));
                 }
