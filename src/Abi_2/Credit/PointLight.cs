@@ -46,8 +46,7 @@ namespace Abi_2.Credit
             this.diffuseColorParam.SetValue(this.cachedDiffuseColor);
             return;
           }
-          // Disabling writes a zero Vector3, not a Vector4.
-          this.diffuseColorParam.SetValue(Vector3.Zero);
+          this.diffuseColorParam.SetValue(Vector4.Zero);
         }
       }
     }
@@ -59,14 +58,14 @@ namespace Abi_2.Credit
     }
 
     /// <summary>
-    /// Copies enable state and colour but not position, and pushes the colour even when the copied
-    /// light is disabled.
+    /// Copies enable state and colour but not position; the colour reaches the shader only when the
+    /// copied light is enabled.
     /// </summary>
     public void Copy(PointLight from)
     {
       this.enabled = from.enabled;
       this.cachedDiffuseColor = from.cachedDiffuseColor;
-      this.diffuseColorParam.SetValue(this.cachedDiffuseColor);
+      this.diffuseColorParam.SetValue(this.enabled ? this.cachedDiffuseColor : Vector4.Zero);
     }
 
     private Vector4 cachedDiffuseColor;
