@@ -584,7 +584,7 @@ namespace Abi_2.Credit
             int cycle = end - start;
             cycle = cycle / 4 * 3;
             // Once there are more than 4 bones, the range is split into four sections and the
-            // remainder is added to t4's offsets. Smaller ranges go to t1 alone.
+            // remainder is added to t4's end. Smaller ranges go to t1 alone.
             if (cycle > 4)
             {
                 int section = cycle / 4;
@@ -600,7 +600,7 @@ namespace Abi_2.Credit
                 t2.start = start;
                 t2.end = end;
                 t2.ray = ray;
-                t2.zpos = camera.Position.Position.Z + intervall * section;
+                t2.zpos = t1.zpos + intervall * section;
                 start = t2.start + section;
                 end = t2.end + section;
                 t3.bonematrixlist = stage.BoneMatrixList;
@@ -608,7 +608,7 @@ namespace Abi_2.Credit
                 t3.end = end;
                 t3.ray = ray;
                 t3.zpos = t2.zpos + intervall * section;
-                start = t3.start + section + amari;
+                start = t3.start + section;
                 end = t3.end + section + amari;
                 t4.bonematrixlist = stage.BoneMatrixList;
                 t4.start = start;
@@ -628,6 +628,9 @@ namespace Abi_2.Credit
                 t1.end = end;
                 t1.ray = ray;
                 t1.zpos = camera.Position.Position.Z + intervall;
+                t2.isresult = false;
+                t3.isresult = false;
+                t4.isresult = false;
                 pool.AddQueue(t1.update);
             }
             // The results are read right after the pool is started. They are checked in order t1

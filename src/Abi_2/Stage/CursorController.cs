@@ -760,7 +760,7 @@ namespace Abi_2.Stage
                 t2.start = index;
                 t2.end = targetindex;
                 t2.ray = ray;
-                t2.zpos = camera.Position.Position.Z + (0.5f*set);
+                t2.zpos = t1.zpos + (0.5f*set);
 
                 index = t2.start + set;
                 targetindex = t2.end+set;
@@ -770,7 +770,7 @@ namespace Abi_2.Stage
                 t3.ray = ray;
                 t3.zpos = t2.zpos + (0.5f * set);
 
-                index = t3.start + set + remain;
+                index = t3.start + set;
                 targetindex = t3.end + set + remain;
                 t4.bonematrixlist = stage.BoneMatrixList;
                 t4.start = index;
@@ -790,6 +790,10 @@ namespace Abi_2.Stage
                 t1.end = targetindex;
                 t1.ray = ray;
                 t1.zpos = camera.Position.Position.Z + 0.5f;
+
+                t2.isresult = false;
+                t3.isresult = false;
+                t4.isresult = false;
 
                 pool.AddQueue(t1.update);
             }
