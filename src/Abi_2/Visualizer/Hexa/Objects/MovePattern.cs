@@ -144,12 +144,12 @@ namespace Abi_2.Visualizer.Hexa.Objects
                     UpdateTime = reserveMovePtnInfos[0].UpdateTime; 
                 }
 
-                // Shifts the queue left by one. The last slot keeps its reference, so the last two
-                // slots then point to the same object.
+                // Shifts the queue left by one. The last slot then gets a new, free entry.
                 for (int p = 0; p < reserveMovePtnInfos.Length - 1; p++)
                 {
                     reserveMovePtnInfos[p] = reserveMovePtnInfos[p + 1];
                 }
+                reserveMovePtnInfos[reserveMovePtnInfos.Length - 1] = new MovePatternInfo();
             }
 
             // Zigzag, fill and branching all turn relative to DirectionBase, so it is fixed here
