@@ -1407,7 +1407,7 @@ namespace Abi_2.Stage
 		{
 			float time = (float)MediaPlayer.PlayPosition.TotalMilliseconds;
 
-			// Events must be sorted by time. The cursor only advances and is rewound by Reset,
+			// Events must be sorted by time. The cursor only advances; Reset rewinds it,
 			// so events replay after a restart.
 			while (this.EventList != null && EventList.EventList.Length > eventcursor)
 			{
