@@ -18,6 +18,11 @@ namespace Abi_2.Tests
         // Press start, answer the sign-in box, then Multiplayer > Xbox LIVE on the full version's menu.
         const string ToOnlineMenu = "wait 60\n1 Start\nwait 30\nbox 0\nwait 60\n1 DPadDown\nwait 5\n1 A\nwait 60\n1 DPadDown\nwait 5\n1 A\nwait 60\n";
 
+        // Play with a Friend, then the invite: the partner (steps "hosting" and "accept") joins.
+        const string ToFriendSession = ToOnlineMenu
+            + "1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 A\nuntil hosting\nwait 60\n"
+            + "1 A\nwait 30\nuntil accept\nwait 120\n";
+
         // Runs the game with the other machine on its thread; "until NAME" lines of the script wait
         // for (or run) steps[NAME].
         static string Run(string script, bool fullVersion, OtherMachine other, Dictionary<string, Func<bool>> steps, Action<GameMain> inspect = null)
@@ -66,9 +71,7 @@ namespace Abi_2.Tests
                 ["gone"] = () => { other.Session.Update(); return other.Session.RemoteGamers.Count == 0 && other.Rejoin(); },
                 ["joined"] = () => other.Session != null,
             };
-            string script = ToOnlineMenu
-                + "1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 A\nuntil hosting\nwait 60\n"   // Play with a Friend
-                + "1 A\nwait 30\nuntil accept\nwait 120\nscreen\n"                                 // invite; the friend joins
+            string script = ToFriendSession + "screen\n"
                 + "1 A\nwait 200\n1 DPadRight\nwait 120\n1 A\nwait 600\n"                         // ready; the host picks stage 2
                 + "screen\nuntil gauge\nwait 5\nscreen\nuntil item\nwait 5\nscreen\n"
                 + "until pause\nwait 100\nscreen\nuntil resume\nwait 2500\nscreen\n"                // the song ends: the result
@@ -123,9 +126,7 @@ namespace Abi_2.Tests
                     return true;
                 },
             };
-            string script = ToOnlineMenu
-                + "1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 DPadDown\nwait 5\n1 A\nuntil hosting\nwait 60\n"
-                + "1 A\nwait 30\nuntil accept\nwait 120\n1 A\nwait 200\n1 DPadRight\nwait 120\n1 A\n"
+            string script = ToFriendSession + "1 A\nwait 200\n1 DPadRight\nwait 120\n1 A\n"
                 + "wait 2500\nuntil scored\nwait 600\n";
             string output = Run(script, true, other, steps);
 
