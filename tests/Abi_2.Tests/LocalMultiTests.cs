@@ -76,6 +76,8 @@ namespace Abi_2.Tests
             // Two score columns, and two rank models; player two's better rank is the one kept.
             Assert.True(Counter(screens[3], 560, 160) > 0);
             Assert.True(Counter(screens[3], 860, 160) > 0);
+            // The game's total gains the shown total of both players once.
+            Assert.Equal(Counter(screens[3], 560, 524), info.TotalScore);
             Assert.Equal(2, Regex.Matches(screens[3], "^draw Effects/ResultEffect/", RegexOptions.Multiline).Count);
             Assert.Equal(StageRankType.B, info.StageRank[0]);
         }

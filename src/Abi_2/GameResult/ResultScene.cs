@@ -454,12 +454,12 @@ namespace Abi_2.GameResult {
 					// SetAvatarWinLoseAnim compare these values.
 					ScoreList[i].TotalScore = total;
 				} else {
-					// Outside online versus, the sum over all players is added to
-					// GameInfo.TotalScore once for each player. For two players with totals 100
-					// and 200, the amounts added are 100 and then 300.
+					// Outside online versus, each player's total is added to TotalScore and
+					// GameInfo.TotalScore once. For two players with totals 100 and 200, both
+					// gain 300.
 					TotalScorePlayer[i] = total;
 					TotalScore += total;
-					GameInfo.TotalScore += TotalScore;
+					GameInfo.TotalScore += total;
 					Math.Min(GameInfo.TotalScore, 9999999999L);
 					GameInfo.MaxSS += srclist[i].Max_SSCount;
 				}
