@@ -291,7 +291,7 @@ namespace Abi_2.Effects
         public void Draw()
         {
             // テクスチャをセット
-            effPrmTexture.SetValue(this.bloom.GetTexture());
+            effPrmTexture.SetValue(this.crossFilter.GetTexture());
 
             // 最終出力
             fillRectPrim.Draw(effectCrossFilter, effTechFinish, 0);
